@@ -1,0 +1,11 @@
+namespace AlsaVia.Common.FileTransfer
+{
+    public enum FileTransferState
+    {
+        None,
+        Running,
+        Finished,
+        Cancelled,
+        Failed
+    }
+}

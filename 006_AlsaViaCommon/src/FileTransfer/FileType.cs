@@ -1,0 +1,9 @@
+namespace AlsaVia.Common.FileTransfer
+{
+    public enum FileType
+    {
+        Print,
+        Patient,
+        Document
+    }
+}

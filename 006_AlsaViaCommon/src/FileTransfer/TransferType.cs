@@ -1,0 +1,8 @@
+namespace AlsaVia.Common.FileTransfer
+{
+    public enum TransferType
+    {
+        Incoming,
+        Outgoing
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace AlsaVia.Server.Launcher
+{
+	internal static class Program
+	{
+		private static readonly Dictionary<string, Assembly> ResolvedAssemblies = new Dictionary<string, Assembly>();
+
+		private static void Main()
+		{
+			AppDomain.CurrentDomain.AssemblyResolve += OnResolveAssembly;
+
+			var app = new App();
+			app.Run();
+		}
+
+		private static Assembly OnResolveAssembly(object sender, ResolveEventArgs args)
+		{
+			var name = new AssemblyName(args.Name);
+			var resource = name.Name + ".dll";
+			if (name.CultureInfo != null && !name.CultureInfo.Equals(System.Globalization.CultureInfo.InvariantCulture))
+				resource = string.Format("{0}\\{1}", name.CultureInfo, resource);
+
+			if (!ResolvedAssemblies.TryGetValue(resource, out var assembly))
+			{
+				assembly = LoadAssembly(resource);
+				ResolvedAssemblies.Add(resource, assembly);
+			}
+			return assembly;
+		}
+
+		private static Assembly LoadAssembly(string path)
+		{
+			using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(path))
+			{
+				if (stream == null)
+					return null;
+
+				var rawData = new byte[stream.Length];
+				stream.Read(rawData, 0, rawData.Length);
+				return Assembly.Load(rawData);
+			}
+		}
+	}
+}
