@@ -17,7 +17,7 @@ namespace VelnoRa.Common
         /// path.
         /// </summary>
         private static readonly Lazy<FileVersionInfo> LazyVersionInfo = new Lazy<FileVersionInfo>(() => FileVersionInfo.GetVersionInfo(Location));
-        private static readonly Lazy<string> LazyLocation = new Lazy<string>(() => Process.GetCurrentProcess().MainModule?.FileName);
+        private static readonly Lazy<string> LazyLocation = new Lazy<string>(() => System.Reflection.Assembly.GetEntryAssembly()?.Location ?? Process.GetCurrentProcess().MainModule?.FileName);
         private static readonly Lazy<string> LazyDirectory = new Lazy<string>(() => Path.GetDirectoryName(Location));
         /// <summary>
         /// Per-user folder under the roaming application data root, laid out as company then

@@ -644,14 +644,14 @@ namespace AlsaVia.Server.Program
             // or starting the relay connection will throw.
             switch (ApplicationInfo.ReleaseType)
             {
-                case ReleaseType.Debug:
-                case ReleaseType.StagingDebug:
+                case ReleaseType.Dev:
+                case ReleaseType.DevPy3:
                     return "relay.dev.example";
-                case ReleaseType.Release:
-                case ReleaseType.StagingRelease:
+                case ReleaseType.Staging:
+                case ReleaseType.StagingPy3:
                     return "relay.staging.example";
-                case ReleaseType.ProductionDebug:
-                case ReleaseType.ProductionRelease:
+                case ReleaseType.RTM:
+                case ReleaseType.RTMPy3:
                     return "relay2.production.example";
                 default:
                     throw new ConfigurationErrorsException($"Unknown release type {ApplicationInfo.ReleaseType}.");

@@ -329,7 +329,7 @@ namespace AlsaVia.Server
                         var device = dlg.SelectedDevice;
                         if (device != null)
                         {
-                            this.fileTransferManager.ScheduleTransfer(device, filePath, FileType.Pdf, false);
+                            this.fileTransferManager.ScheduleTransfer(device, filePath, FileType.Print, false);
                             this.appUI.ShowFileTransfers();
                         }
                         else
@@ -395,7 +395,7 @@ namespace AlsaVia.Server
                         var device = this.loadPatientDialog.SelectedDevice;
                         if (device != null)
                         {
-                            this.fileTransferManager.ScheduleTransfer(device, jsonFilePath, FileType.JsonPatient, true);
+                            this.fileTransferManager.ScheduleTransfer(device, jsonFilePath, FileType.Patient, true);
                         }
                         else
                         {
@@ -489,10 +489,10 @@ namespace AlsaVia.Server
                 .Where(e => e.State == FileTransferState.Running))
             {
                 string GetMenuItemText()
-                    => (runningFileTransfer.TransferType == TransferType.Receive ? "Receiving from" : "Sending to")
+                    => (runningFileTransfer.TransferType == TransferType.Incoming ? "Receiving from" : "Sending to")
                         + " " + $"\"{runningFileTransfer.DeviceName}\": {runningFileTransfer.Progress}%";
 
-                var fileDirectionImage = runningFileTransfer.TransferType == TransferType.Receive ? Resources.download : Resources.upload;
+                var fileDirectionImage = runningFileTransfer.TransferType == TransferType.Incoming ? Resources.download : Resources.upload;
                 var menuItem = new ToolStripMenuItem(GetMenuItemText(),
                     fileDirectionImage, (e, s) => this.appUI.ShowFileTransfers());
                 runningFileTransfer.ProgressChanged += (e, s) =>
@@ -674,7 +674,7 @@ namespace AlsaVia.Server
                             Log.Debug("{0} files selected for sending.", openFileDialog.FileNames.Length);
                             foreach (var path in openFileDialog.FileNames)
                             {
-                                this.fileTransferManager.ScheduleTransfer(selectedDevice, path, FileType.UnknownDocument, false);
+                                this.fileTransferManager.ScheduleTransfer(selectedDevice, path, FileType.Document, false);
                             }
 
                             this.appUI.ShowFileTransfers();
@@ -767,7 +767,7 @@ namespace AlsaVia.Server
                     if (jsonFilePath != null)
                     {
                         Log.Debug("Sending patient json to {0}.", device.Name);
-                        this.fileTransferManager.ScheduleTransfer(device, jsonFilePath, FileType.JsonPatient, true);
+                        this.fileTransferManager.ScheduleTransfer(device, jsonFilePath, FileType.Patient, true);
                     }
                     else
                     {

@@ -200,7 +200,7 @@ namespace VelnoRa.Common.Settings
             this.log.Debug("Settings file changed, reloading settings");
             try
             {
-                if (!await this.fileSystem.WaitForFileUnlock(this.filePath))
+                if (!await this.fileSystem.WaitForFileUnlock(this.filePath, 10))
                 {
                     this.log.Warn("Settings file is locked");
                     return;

@@ -41,10 +41,10 @@ namespace AlsaVia.GUI.FileTransfers
         {
             switch (((FileTransferListItem)item).fileTransfer.TransferType)
             {
-                case TransferType.Receive:
+                case TransferType.Incoming:
                     return "download";
 
-                case TransferType.Send:
+                case TransferType.Outgoing:
                     return "upload";
             }
             // Any type other than Receive or Send gets an empty image key.
@@ -59,22 +59,22 @@ namespace AlsaVia.GUI.FileTransfers
             {
                 switch (fileTransfer.TransferType)
                 {
-                    case TransferType.Receive:
+                    case TransferType.Incoming:
                         switch (fileTransfer.FileType)
                         {
-                            case FileType.PatientData:
+                            case FileType.Patient:
                                 return "Receiving " + fileTransfer.FileName + " patient data from " + fileTransfer.DeviceName;
                             case FileType.Document:
                                 return "Receiving document \"" + fileTransfer.FileName + "\" from " + fileTransfer.DeviceName;
                         }
                         return "Unknown transfer from " + fileTransfer.DeviceName;
 
-                    case TransferType.Send:
+                    case TransferType.Outgoing:
                         switch (fileTransfer.FileType)
                         {
                             case FileType.Print:
                                 return "Printing to " + fileTransfer.DeviceName;
-                            case FileType.PatientData:
+                            case FileType.Patient:
                                 return "Sending patient data to " + fileTransfer.DeviceName;
                             case FileType.Document:
                                 return "Sending document \"" + fileTransfer.FileName + "\" to " + fileTransfer.DeviceName;
@@ -106,7 +106,7 @@ namespace AlsaVia.GUI.FileTransfers
         /// <summary>
         /// The cancel label is shown only while the transfer is still Transferring.
         /// </summary>
-        public string Cancel => State == FileTransferState.Transferring ? "Cancel" : "";
+        public string Cancel => State == FileTransferState.Running ? "Cancel" : "";
 
         [NotifyPropertyChangedInvocator]
         private void OnPropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -16,7 +16,7 @@ namespace AlsaVia.GUI.FileTransfers
 
       FileTransferState state = listItem.State;
       // Only a running transfer gets a bar; every other state is drawn as text from GetText.
-      if (state == FileTransferState.InProgress)
+      if (state == FileTransferState.Running)
       {
         base.Render(g, r);
         return;

@@ -34,10 +34,10 @@ namespace AlsaVia.Server.RPC
         {
             switch (fileType)
             {
-                case FileType.PrintJob:
+                case FileType.Print:
                     return this.server.Print(filePath);
 
-                case FileType.Json:
+                case FileType.Patient:
                     // Json files are read whole into memory and sent as text; a missing file
                     // throws here, not in the returned task.
                     return this.server.SendJson(global::System.IO.File.ReadAllText(filePath));
