@@ -1,0 +1,14 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace AlsaVia.RPC
+{
+    public interface IMulticastClient
+    {
+        string LocalAddress { get; }
+
+        Task SendAsync(byte[] data, CancellationToken cancellationToken);
+
+        Task<MulticastReceiveResult> ReceiveAsync(CancellationToken cancellationToken);
+    }
+}
