@@ -104,7 +104,7 @@ namespace AlsaVia.GUI.FileTransfers
         }
 
         /// <summary>
-        /// The cancel label is shown only while the transfer is still Transferring.
+        /// The cancel label is shown only while the transfer is still Running.
         /// </summary>
         public string Cancel => State == FileTransferState.Running ? "Cancel" : "";
 
