@@ -12,6 +12,14 @@ namespace AlsaVia.Server.Launcher
 		{
 			AppDomain.CurrentDomain.AssemblyResolve += OnResolveAssembly;
 
+			RunApp();
+		}
+
+		// Kept out of Main: Mono loads the types App's fields name when it compiles the method
+		// that creates App, which must come after the resolver above is in place.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static void RunApp()
+		{
 			var app = new App();
 			app.Run();
 		}
