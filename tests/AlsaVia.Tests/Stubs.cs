@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace AlsaVia.Tests
+{
+    /// <summary>
+    /// Runs a stand-in from stubs/ on a free loopback port for the life of a test class.
+    /// </summary>
+    public sealed class StubServer : IDisposable
+    {
+        private readonly Process process;
+
+        public StubServer(string script, string arguments)
+        {
+            Port = FreePort();
+            DataFolder = Path.Combine(Path.GetTempPath(), "alsavia-stub-" + Guid.NewGuid());
+            Directory.CreateDirectory(DataFolder);
+            process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"\"{Path.Combine(RepositoryRoot, script)}\" --port {Port} {arguments.Replace("{data}", DataFolder)}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            process.StandardOutput.ReadLine();
+        }
+
+        public int Port { get; }
+
+        public string DataFolder { get; }
+
+        public static string RepositoryRoot
+        {
+            get
+            {
+                var folder = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(folder, "AlsaVia.sln")))
+                    folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+                return folder;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+            Directory.Delete(DataFolder, true);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < deadline)
+                Thread.Sleep(50);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Reflection;
+using VelnoRa.Common;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
+namespace AlsaVia.Tests
+{
+    /// <summary>
+    /// The tests run inside the test host, so ApplicationInfo is pointed at the AlsaVia.exe built
+    /// beside them, as if the program were running from this folder, and the user's data goes to
+    /// a folder of the test run.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static readonly string UserConfigFolder = Path.Combine(Path.GetTempPath(), "alsavia-tests-" + Guid.NewGuid());
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Initialize()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", UserConfigFolder);
+            var programPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AlsaVia.exe");
+            typeof(ApplicationInfo).GetField("LazyLocation", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, new Lazy<string>(() => programPath));
+        }
+    }
+}
