@@ -59,6 +59,16 @@ namespace AlsaVia.Tests
             return port;
         }
 
+        /// <summary>
+        /// The task's result, or a TimeoutException when it takes longer than the seconds.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<T> Within<T>(System.Threading.Tasks.Task<T> task, int seconds = 30)
+        {
+            if (await System.Threading.Tasks.Task.WhenAny(task, System.Threading.Tasks.Task.Delay(seconds * 1000)) != task)
+                throw new TimeoutException();
+            return await task;
+        }
+
         public static void WaitFor(Func<bool> condition, int seconds = 20)
         {
             var deadline = DateTime.UtcNow.AddSeconds(seconds);
