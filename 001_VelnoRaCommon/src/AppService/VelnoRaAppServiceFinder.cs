@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.ServiceModel;
 using NLog;
 
@@ -31,16 +32,18 @@ namespace VelnoRa.Common.AppService
             }
             var address = VelnoRaAppServiceHost.GetAddress(int.Parse(File.ReadAllText(portFilePath)), name);
             var factory = new ChannelFactory<TService>(VelnoRaAppServiceHost.CreateBinding(), new EndpointAddress(address));
-            var consumer = new VelnoRaAppServiceConsumer<TService>(factory);
+            VelnoRaAppServiceConsumer<TService> consumer = null;
             try
             {
+                consumer = new VelnoRaAppServiceConsumer<TService>(factory);
                 consumer.Operations.Ping();
                 return consumer;
             }
-            catch (CommunicationException ex)
+            catch (Exception ex) when (ex is CommunicationException || ex is SocketException || ex is TimeoutException)
             {
                 log.Debug(ex, "Service \"{0}\" does not answer at {1}", name, address);
-                consumer.Dispose();
+                consumer?.Dispose();
+                factory.Abort();
                 return null;
             }
         }
