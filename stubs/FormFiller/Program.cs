@@ -33,6 +33,36 @@ namespace FormFiller
 
                 var dataPath = Environment.GetEnvironmentVariable("AFF_DATA")
                     ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "practice.json");
+                using (Lock(dataPath + ".lock"))
+                    return Run(arguments, dataPath, configPath, patientID);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("auto_form_filler: " + ex.Message);
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// One run at a time works on the practice's data.
+        /// </summary>
+        private static IDisposable Lock(string lockPath)
+        {
+            for (var deadline = DateTime.UtcNow.AddSeconds(30); ; System.Threading.Thread.Sleep(50))
+            {
+                try
+                {
+                    return new FileStream(lockPath, FileMode.CreateNew, FileAccess.Write, FileShare.None, 1, FileOptions.DeleteOnClose);
+                }
+                catch (IOException) when (File.Exists(lockPath) && DateTime.UtcNow < deadline)
+                {
+                }
+            }
+        }
+
+        private static int Run(List<string> arguments, string dataPath, string configPath, string patientID)
+        {
+            {
                 var practice = File.Exists(dataPath) ? JObject.Parse(File.ReadAllText(dataPath)) : new JObject();
                 var patients = (JObject)(practice["patients"] ?? (practice["patients"] = new JObject()));
                 var runs = (JArray)(practice["runs"] ?? (practice["runs"] = new JArray()));
@@ -72,11 +102,6 @@ namespace FormFiller
 
                 File.WriteAllText(dataPath, practice.ToString());
                 return 0;
-            }
-            catch (Exception ex)
-            {
-                Console.Error.WriteLine("auto_form_filler: " + ex.Message);
-                return 1;
             }
         }
 

@@ -48,6 +48,8 @@ namespace AlsaVia.Tests
         [Fact]
         public void TransfersShowTheirProgressAndStateAndCancelEndsARunningOne()
         {
+            // Progress is reported through the context of this thread, whose messages Pump runs.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var manager = new FileTransferManager(new FileSystem());
             var finished = new HeldDevice();
             manager.ScheduleTransfer(finished, "/tmp/form.pdf", FileType.Print, false);

@@ -75,9 +75,7 @@ namespace AlsaVia.Tests
 
             using (var cancellation = new CancellationTokenSource())
             {
-                var run = autoFormFiller.ExportJsonAsync(CancellationToken.None);
                 cancellation.Cancel();
-                await Assert.ThrowsAnyAsync<AutoFormFillerException>(() => run);
                 await Assert.ThrowsAsync<AutoFormFillerTimeoutException>(() => autoFormFiller.ExportJsonAsync(cancellation.Token));
             }
 

@@ -3,6 +3,10 @@ using System.IO;
 using System.Reflection;
 using VelnoRa.Common;
 
+// The tests share the process's environment (AFF_DATA, ApplicationInfo's folders) and the UI
+// thread's message loop, so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Method, Inherited = false)]

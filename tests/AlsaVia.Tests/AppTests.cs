@@ -1,0 +1,380 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using AlsaVia.Common;
+using AlsaVia.Common.FileTransfer;
+using AlsaVia.Common.GUI;
+using AlsaVia.Server;
+using AlsaVia.Server.API;
+using AlsaVia.Server.ExtractAndImport;
+using AlsaVia.Server.GUI;
+using AlsaVia.Server.Launcher.API;
+using AlsaVia.Server.Program;
+using AlsaVia.Server.Relay;
+using AlsaVia.Server.Settings.Misc;
+using Newtonsoft.Json.Linq;
+using NLog;
+using VelnoRa.Common;
+using VelnoRa.Common.Account;
+using VelnoRa.Common.AFF;
+using VelnoRa.Common.AppService;
+using VelnoRa.Common.ExtractAndImport;
+using VelnoRa.Common.IO;
+using VelnoRa.Common.Licence;
+using VelnoRa.Common.Settings;
+using VelnoRa.Relay.Client.Devices;
+using VelnoRa.Relay.Client.Network;
+using VelnoRa.Relay.Client.Network.Local;
+using VelnoRa.Relay.Client.Network.Relay;
+using VelnoRa.Relay.Client.Util;
+using VelnoRa.Relay.Shared.Devices;
+using Xunit;
+
+namespace AlsaVia.Tests
+{
+    /// <summary>
+    /// App as Program.OnMainFormShown joins it: the real MainForm, settings, form filler, transfer
+    /// manager, patient importer and RegisterAPI, with the forms server, form filler and (where a
+    /// device is needed) relay and iPad stand-ins. Runs on the UI thread of the test, pumping it.
+    /// </summary>
+    public sealed class AppTests : IDisposable
+    {
+        private const string EMail = "desk@practice.example";
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "alsavia-app-" + Guid.NewGuid());
+        private readonly StubServer formsServer = new StubServer("stubs/forms-server/forms_server.py", "--data {data}");
+        private readonly AggregatedSettingsManager settingsManager = new AggregatedSettingsManager();
+        private readonly AutoFormFiller autoFormFiller;
+        private readonly FileTransferManager fileTransferManager = new FileTransferManager(new FileSystem());
+        private readonly RegisterAPI registerAPI;
+        private readonly MainForm mainForm;
+        private readonly App app;
+        private StubServer relay;
+        private MessageChannel messageChannel;
+        private RelayIPad.RelayIPad iPad;
+
+        public AppTests()
+        {
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("AFF_DATA", Path.Combine(folder, "practice.json"));
+            var user = new JsonFileSettingsManager(Path.Combine(folder, "user", "settings.json"), new FileSystem(), LogManager.GetLogger("User"));
+            var global = new JsonFileSettingsManager(Path.Combine(folder, "global", "settings.json"), new FileSystem(), LogManager.GetLogger("Global"));
+            settingsManager.AddSettingsType(typeof(LicenceSettings), user);
+            settingsManager.AddSettingsType(typeof(MiscellaneousSettings), user);
+            settingsManager.AddSettingsType(typeof(NetworkSettings), global);
+            settingsManager.AddSettingsType(typeof(ServerExtractAndImportSettings), global);
+            var extract = settingsManager.GetSettings<ServerExtractAndImportSettings>();
+            extract.ExtractorPath = FormFillerTests.FormFillerPath;
+            var misc = settingsManager.GetSettings<MiscellaneousSettings>();
+            misc.PreImportSaveFolder = Path.Combine(folder, "patients");
+            settingsManager.SaveSettings(extract, misc);
+
+            registerAPI = new RegisterAPI("http://127.0.0.1:" + formsServer.Port, LogManager.GetLogger("RegisterAPI"));
+            autoFormFiller = new AutoFormFiller(settingsManager, new FileSystem(), LogManager.GetLogger("AutoFormFiller"));
+            mainForm = new MainForm(settingsManager, new[] { typeof(LicenceSettings), typeof(MiscellaneousSettings), typeof(NetworkSettings), typeof(ServerExtractAndImportSettings) }, fileTransferManager);
+            mainForm.Show();
+            var patientImporter = new PatientImporter(settingsManager, autoFormFiller, new FileSystem(), LogManager.GetLogger("PatientImporter"));
+            app = new App(mainForm, settingsManager, autoFormFiller, fileTransferManager, patientImporter, registerAPI, new FileSystem());
+        }
+
+        public void Dispose()
+        {
+            foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f != mainForm).ToList())
+                form.Dispose();
+            iPad?.Dispose();
+            messageChannel?.CloseAsync(CancellationToken.None).Wait(3000);
+            app.Dispose();
+            mainForm.Dispose();
+            relay?.Dispose();
+            formsServer.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Runs the UI thread's messages until the condition holds, then a second more, so the
+        /// App's handlers finish (the test framework waits for them before it goes on).
+        /// </summary>
+        private static void Pump(Func<bool> until, int seconds = 20)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!until() && DateTime.UtcNow < deadline)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            for (var settle = DateTime.UtcNow.AddSeconds(1); DateTime.UtcNow < settle; Thread.Sleep(20))
+                Application.DoEvents();
+        }
+
+        private void ImportPatient(string json)
+        {
+            var path = Path.Combine(folder, Guid.NewGuid() + ".pat");
+            File.WriteAllText(path, json);
+            autoFormFiller.ImportJsonAsync(path, CancellationToken.None).Wait();
+        }
+
+        /// <summary>
+        /// The form filler's data, or null while it is missing or being written.
+        /// </summary>
+        private JObject Practice
+        {
+            get
+            {
+                try
+                {
+                    return JObject.Parse(File.ReadAllText(Path.Combine(folder, "practice.json")));
+                }
+                catch (Exception ex) when (ex is IOException || ex is Newtonsoft.Json.JsonReaderException)
+                {
+                    return null;
+                }
+            }
+        }
+
+        private void LogIn()
+        {
+            var licence = settingsManager.GetSettings<LicenceSettings>();
+            licence.EMail = EMail;
+            licence.AuthToken = registerAPI.LoginAsync(EMail, "secret", "PC").Result.Token;
+            settingsManager.SaveSettings(licence);
+        }
+
+        private ToolStripItemCollection OpenTrayMenu(bool isAdvanced)
+        {
+            var menu = (ContextMenuStrip)typeof(MainForm).GetField("trayMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm);
+            typeof(MainForm).GetMethod("OnTrayMenuOpening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mainForm, new object[] { menu, new CancelEventArgs() });
+            if (isAdvanced)
+            {
+                menu.Items.Clear();
+                var opening = (EventHandler<TrayMenuOpeningEventArgs>)typeof(MainForm).GetField("TrayMenuOpening", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm);
+                opening(mainForm, new TrayMenuOpeningEventArgs(true));
+            }
+            return menu.Items;
+        }
+
+        private void Click(string text, bool isAdvanced = false)
+        {
+            OpenTrayMenu(isAdvanced).Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
+        }
+
+        private string Received(Func<string, bool> until, int seconds = 20)
+        {
+            var path = Path.Combine(formsServer.DataFolder, "received.jsonl");
+            Pump(() => File.Exists(path) && until(File.ReadAllText(path)), seconds);
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
+        /// <summary>
+        /// The relay joined as Program.RefreshRelayServerConnectionAsync joins it, and an iPad.
+        /// </summary>
+        private void ConnectIPad()
+        {
+            relay = new StubServer("stubs/relay-server/relay_server.py", "");
+            var relayConnection = new WebSocketPersistentConnection("127.0.0.1", relay.Port, false, LogManager.GetLogger("Relay Connection"));
+            var localConnection = new LocalNetworkConnection(new DeviceID(Guid.NewGuid()), LogManager.GetLogger("Local Connection")) { Addresses = new[] { IPAddress.Loopback } };
+            messageChannel = new MessageChannel(EMail, ApplicationInfo.InstanceName, "pc", "ipad", relayConnection, localConnection, LogManager.GetLogger("Message Channel")) { Password = "secret" };
+            var office = new Office(messageChannel, new OutgoingFileTransferSettings(Data.EncodingAlgorithms[0], 512, 30, 5, false), new FileSystem(), LogManager.GetLogger("Office"));
+            app.SetRelayHost(new RelayHost(office, new FileSystem(), LogManager.GetLogger("Relay Host")));
+            // Opened off the UI thread, as Program opens it after an awaited licence check: the
+            // listeners' loops must not belong to the test's synchronization context.
+            Task.Run(() => messageChannel.OpenAsync(CancellationToken.None)).Wait();
+            iPad = new RelayIPad.RelayIPad(new Uri("ws://127.0.0.1:" + relay.Port), EMail, "iPad 1", Path.Combine(folder, "ipad"), new IPAddress[0]);
+            Task.Run(() => iPad.StartAsync()).Wait();
+            Pump(() => iPad.PC != null && OpenTrayMenu(false).Cast<ToolStripItem>().Any(i => i.Text == "iPad 1"));
+        }
+
+        private static SelectDeviceDialog WaitForDialog()
+        {
+            SelectDeviceDialog dialog = null;
+            Pump(() => (dialog = Application.OpenForms.OfType<SelectDeviceDialog>().FirstOrDefault()) != null && ((ListView)dialog.Controls[0]).Items.Count > 0);
+            return dialog;
+        }
+
+        private static void Choose(SelectDeviceDialog dialog)
+        {
+            var list = (ListView)dialog.Controls[0];
+            list.Items[0].Selected = true;
+            ((Button)typeof(SelectDeviceDialog).GetField("actionButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+        }
+
+        private string WaitForIPadFile(string pattern)
+        {
+            string path = null;
+            Pump(() => Directory.Exists(Path.Combine(folder, "ipad")) && (path = Directory.GetFiles(Path.Combine(folder, "ipad"), pattern).FirstOrDefault()) != null);
+            return path;
+        }
+
+        [Fact]
+        public void TheTrayMenuOffersTheWebPortalOnlyWithAToken()
+        {
+            var texts = OpenTrayMenu(false).Cast<ToolStripItem>().Select(i => i.Text).ToList();
+            Assert.Equal(new[] { "Transfers...", "", "Login Failed", "Load Forms onto iPads...", "", "Prior Forms...", "", "Settings...", "Exit" }, texts);
+            Assert.Equal(new[] { "Login Failed", "Collect logs..." }, OpenTrayMenu(true).Cast<ToolStripItem>().Select(i => i.Text));
+
+            LogIn();
+
+            Assert.Contains("Sync Document Types", OpenTrayMenu(false).Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.Equal(new[] { "Send Current Patient to Web Portal", "Collect logs..." }, OpenTrayMenu(true).Cast<ToolStripItem>().Select(i => i.Text));
+        }
+
+        [Fact]
+        public void TheFourWebPortalItemsUploadWhatTheFormFillerExports()
+        {
+            ImportPatient(@"{""patient_id"":""42"",""name"":""Ann Lee"",""medical_history"":{""allergies"":[""latex""]},""referrals"":[{""to"":""Dr. Who""}]}");
+            LogIn();
+
+            Click("Send Medical History to web-portal");
+            Received(r => r.Contains("medical_history"));
+            Click("Send Referrals to web-portal");
+            Received(r => r.Contains("referrals"));
+            Click("Sync Document Types");
+            Received(r => r.Contains("settings"));
+            Click("Send Current Patient to Web Portal", true);
+
+            var received = Received(r => r.Contains("medical_data"));
+            Assert.Contains("\"kind\": \"medical_history\"", received);
+            Assert.Contains("latex", received);
+            Assert.Contains("\"kind\": \"referrals\"", received);
+            Assert.Contains("\"kind\": \"settings\"", received);
+            Assert.Contains("\"kind\": \"medical_data\"", received);
+            Assert.Contains("Ann Lee", received);
+        }
+
+        [Fact]
+        public void AnUploadTheServerRefusesSendsNothing()
+        {
+            ImportPatient(@"{""patient_id"":""42"",""medical_history"":{}}");
+            var licence = settingsManager.GetSettings<LicenceSettings>();
+            licence.AuthToken = "stale";
+            settingsManager.SaveSettings(licence);
+
+            Click("Send Medical History to web-portal");
+
+            Assert.Equal("", Received(r => false, 3));
+        }
+
+        [Fact]
+        public void PriorFormsImportTheOpenPatientsHistory()
+        {
+            ImportPatient(@"{""patient_id"":""42""}");
+
+            Click("Prior Forms...");
+
+            Pump(() => Practice?["patients"]["42"]["history_imported"] != null);
+            Assert.Equal(1, (int)Practice["patients"]["42"]["history_imported"]);
+        }
+
+        [Fact]
+        public void ConfigYmlIsWrittenWhenTheAutomationPageChanges()
+        {
+            var configPath = Path.Combine(ApplicationInfo.CommonDataDirectory, "config.yml");
+            File.Delete(configPath);
+            var extract = settingsManager.GetSettings<ServerExtractAndImportSettings>();
+            extract.PracticeSoftware = PracticeSoftware.OpenDental;
+
+            settingsManager.SaveSettings(extract);
+
+            Assert.Contains("dental_system_name: open_dental", File.ReadAllText(configPath));
+        }
+
+        [Fact]
+        public void LoadPatientOnDoubleClickSendsTheOpenPatientToTheChosenIPad()
+        {
+            ImportPatient(@"{""patient_id"":""42"",""name"":""Ann Lee""}");
+            ConnectIPad();
+
+            ((EventHandler)typeof(MainForm).GetField("TrayIconDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm))(mainForm, EventArgs.Empty);
+            Choose(WaitForDialog());
+
+            var received = WaitForIPadFile("*");
+            Assert.Equal("Ann Lee", (string)JObject.Parse(File.ReadAllText(received))["name"]);
+        }
+
+        [Fact]
+        public void APdfPrintedIntoTheOutputFolderIsSentToTheChosenIPad()
+        {
+            ConnectIPad();
+            var output = Path.Combine(ApplicationInfo.PrinterDataDirectory, "Output");
+
+            File.WriteAllBytes(Path.Combine(output, "consent.pdf"), new byte[] { 37, 80, 68, 70 });
+            var dialog = WaitForDialog();
+            Assert.Equal("Print consent", dialog.Text);
+            Choose(dialog);
+
+            Assert.Equal(new byte[] { 37, 80, 68, 70 }, File.ReadAllBytes(WaitForIPadFile("consent.pdf")));
+            Pump(() => fileTransferManager.Transfers.Count == 1 && fileTransferManager.Transfers[0].State == FileTransferState.Finished);
+            Assert.Equal(FileType.Print, fileTransferManager.Transfers.Single().FileType);
+        }
+
+        [Fact]
+        public void APdfWithNoDeviceChosenIsDeleted()
+        {
+            ConnectIPad();
+            var pdf = Path.Combine(ApplicationInfo.PrinterDataDirectory, "Output", "consent.pdf");
+
+            File.WriteAllBytes(pdf, new byte[] { 37, 80, 68, 70 });
+            WaitForDialog().Close();
+
+            Pump(() => !File.Exists(pdf));
+            Assert.False(File.Exists(pdf));
+            Assert.Empty(fileTransferManager.Transfers);
+        }
+
+        [Fact]
+        public void PatientDataFromAnIPadIsImportedByTheFormFiller()
+        {
+            ConnectIPad();
+            var patient = Path.Combine(folder, "Bo Chan.json");
+            File.WriteAllText(patient, @"{""patient_id"":""7"",""name"":""Bo Chan""}");
+
+            iPad.SendToPCAsync(patient, "patient").Wait();
+
+            Pump(() => Practice?["patients"]?["7"] != null);
+            Assert.Equal("Bo Chan", (string)Practice["patients"]["7"]["name"]);
+            Assert.Empty(Directory.GetFiles(Path.Combine(folder, "patients"), "*.json"));
+            Assert.Single(Directory.GetFiles(Path.Combine(folder, "patients")));
+        }
+
+        [Fact]
+        public void PatientDataTheFormFillerCannotImportIsKeptInTheSaveFolder()
+        {
+            ConnectIPad();
+            autoFormFiller.IsLicensed = false;
+            var patient = Path.Combine(folder, "Bo Chan.json");
+            File.WriteAllText(patient, @"{""patient_id"":""7""}");
+
+            iPad.SendToPCAsync(patient, "patient").Wait();
+
+            Pump(() => Directory.Exists(Path.Combine(folder, "patients")) && Directory.GetFiles(Path.Combine(folder, "patients")).Length == 1);
+            Assert.Single(Directory.GetFiles(Path.Combine(folder, "patients")));
+            Assert.False(File.Exists(Path.Combine(folder, "practice.json")));
+        }
+
+        [Fact]
+        public void TheLocalServiceStartsTheLauncherFromACopyAndClosesTheProgram()
+        {
+            var service = new AlsaViaAppService(mainForm, LogManager.GetLogger("AlsaViaAppService"));
+            var closed = false;
+            mainForm.FormClosed += (s, e) => closed = true;
+
+            service.StartLauncher();
+            var finder = new VelnoRaAppServiceFinder(LogManager.GetLogger("Finder"));
+            VelnoRaAppServiceConsumer<IDrariNexAppService> launcher = null;
+            StubServer.WaitFor(() => (launcher = finder.FindForCurrentUser<IDrariNexAppService>("DrariNex")) != null);
+            using (launcher)
+                launcher.Operations.Close();
+            service.Ping();
+            service.Close();
+
+            Assert.True(File.Exists(Path.Combine(ApplicationInfo.UserDataDirectory, "DrariNex", "DrariNex.exe.config")));
+            Pump(() => closed);
+            Assert.True(closed);
+        }
+    }
+}
