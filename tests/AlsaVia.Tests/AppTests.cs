@@ -61,6 +61,8 @@ namespace AlsaVia.Tests
 
         public AppTests()
         {
+            // As under Application.Run, the App's continuations come back to this UI thread.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("AFF_DATA", Path.Combine(folder, "practice.json"));
             var user = new JsonFileSettingsManager(Path.Combine(folder, "user", "settings.json"), new FileSystem(), LogManager.GetLogger("User"));
@@ -294,6 +296,34 @@ namespace AlsaVia.Tests
 
             var received = WaitForIPadFile("*");
             Assert.Equal("Ann Lee", (string)JObject.Parse(File.ReadAllText(received))["name"]);
+        }
+
+        [Fact]
+        public void SendCurrentPatientToAnIPadFromTheTrayMenu()
+        {
+            ImportPatient(@"{""patient_id"":""42"",""name"":""Ann Lee""}");
+            ConnectIPad();
+
+            Click("iPad 1");
+
+            Assert.Equal("Ann Lee", (string)JObject.Parse(File.ReadAllText(WaitForIPadFile("*"))).Property("name").Value);
+        }
+
+        [Fact]
+        public void ADocumentFromAnIPadIsDeletedOnceReceived()
+        {
+            ConnectIPad();
+            var document = Path.Combine(folder, "consent.pdf");
+            File.WriteAllBytes(document, new byte[] { 1, 2, 3 });
+            string receivedPath = null;
+            var relayHost = (RelayHost)typeof(App).GetField("relayHost", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
+            relayHost.DocumentReceived += (s, e) => receivedPath = e.FilePath;
+
+            iPad.SendToPCAsync(document, "document").Wait();
+
+            Pump(() => receivedPath != null && !File.Exists(receivedPath));
+            Assert.NotNull(receivedPath);
+            Assert.False(File.Exists(receivedPath));
         }
 
         [Fact]
