@@ -118,7 +118,7 @@ namespace AlsaVia.Tests
         {
             var path = Path.Combine(folder, Guid.NewGuid() + ".pat");
             File.WriteAllText(path, json);
-            autoFormFiller.ImportJsonAsync(path, CancellationToken.None).Wait();
+            Task.Run(() => autoFormFiller.ImportJsonAsync(path, CancellationToken.None)).Wait();
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace AlsaVia.Tests
         {
             var licence = settingsManager.GetSettings<LicenceSettings>();
             licence.EMail = EMail;
-            licence.AuthToken = registerAPI.LoginAsync(EMail, "secret", "PC").Result.Token;
+            licence.AuthToken = Task.Run(() => registerAPI.LoginAsync(EMail, "secret", "PC")).Result.Token;
             settingsManager.SaveSettings(licence);
         }
 
@@ -319,7 +319,7 @@ namespace AlsaVia.Tests
             var relayHost = (RelayHost)typeof(App).GetField("relayHost", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
             relayHost.DocumentReceived += (s, e) => receivedPath = e.FilePath;
 
-            iPad.SendToPCAsync(document, "document").Wait();
+            Task.Run(() => iPad.SendToPCAsync(document, "document")).Wait();
 
             Pump(() => receivedPath != null && !File.Exists(receivedPath));
             Assert.NotNull(receivedPath);
@@ -363,7 +363,7 @@ namespace AlsaVia.Tests
             var patient = Path.Combine(folder, "Bo Chan.json");
             File.WriteAllText(patient, @"{""patient_id"":""7"",""name"":""Bo Chan""}");
 
-            iPad.SendToPCAsync(patient, "patient").Wait();
+            Task.Run(() => iPad.SendToPCAsync(patient, "patient")).Wait();
 
             Pump(() => Practice?["patients"]?["7"] != null);
             Assert.Equal("Bo Chan", (string)Practice["patients"]["7"]["name"]);
@@ -379,7 +379,7 @@ namespace AlsaVia.Tests
             var patient = Path.Combine(folder, "Bo Chan.json");
             File.WriteAllText(patient, @"{""patient_id"":""7""}");
 
-            iPad.SendToPCAsync(patient, "patient").Wait();
+            Task.Run(() => iPad.SendToPCAsync(patient, "patient")).Wait();
 
             Pump(() => Directory.Exists(Path.Combine(folder, "patients")) && Directory.GetFiles(Path.Combine(folder, "patients")).Length == 1);
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "patients")));
