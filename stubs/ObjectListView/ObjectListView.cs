@@ -82,6 +82,20 @@ namespace BrightIdeasSoftware
         {
         }
 
+        /// <summary>
+        /// Columns that fill free space share the width the other columns leave.
+        /// </summary>
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            var columns = Columns.OfType<OLVColumn>().ToList();
+            var filling = columns.Where(c => c.FillsFreeSpace).ToList();
+            if (filling.Count == 0)
+                return;
+            var free = ClientSize.Width - columns.Where(c => !c.FillsFreeSpace).Sum(c => c.Width) - 4;
+            filling.ForEach(c => c.Width = Math.Max(c.MinimumWidth > 0 ? c.MinimumWidth : 50, free / filling.Count));
+        }
+
         public void EndInit()
         {
         }
@@ -233,8 +247,10 @@ namespace BrightIdeasSoftware
         internal Rectangle GetButtonBounds(Rectangle cellBounds)
         {
             var padding = CellPadding ?? Rectangle.Empty;
-            return new Rectangle(cellBounds.X + padding.X, cellBounds.Y + padding.Y,
-                Math.Max(0, cellBounds.Width - padding.X - padding.Width), Math.Max(0, cellBounds.Height - padding.Y - padding.Height));
+            // Rows lower than the padding allows keep the button at the row's full height.
+            var vertical = cellBounds.Height - padding.Y - padding.Height < 14 ? 0 : padding.Y;
+            return new Rectangle(cellBounds.X + padding.X, cellBounds.Y + vertical,
+                Math.Max(0, cellBounds.Width - padding.X - padding.Width), Math.Max(0, cellBounds.Height - (vertical == 0 ? 0 : padding.Y + padding.Height)));
         }
     }
 
