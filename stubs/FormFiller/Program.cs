@@ -33,8 +33,18 @@ namespace FormFiller
 
                 var dataPath = Environment.GetEnvironmentVariable("AFF_DATA")
                     ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "practice.json");
-                using (Lock(dataPath + ".lock"))
-                    return Run(arguments, dataPath, configPath, patientID);
+                var lockPath = dataPath + ".lock";
+                using (Lock(lockPath))
+                {
+                    try
+                    {
+                        return Run(arguments, dataPath, configPath, patientID);
+                    }
+                    finally
+                    {
+                        File.Delete(lockPath);
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -52,7 +62,7 @@ namespace FormFiller
             {
                 try
                 {
-                    return new FileStream(lockPath, FileMode.CreateNew, FileAccess.Write, FileShare.None, 1, FileOptions.DeleteOnClose);
+                    return new FileStream(lockPath, FileMode.CreateNew, FileAccess.Write, FileShare.None);
                 }
                 catch (IOException) when (File.Exists(lockPath) && DateTime.UtcNow < deadline)
                 {

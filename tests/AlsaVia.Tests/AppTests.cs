@@ -61,8 +61,6 @@ namespace AlsaVia.Tests
 
         public AppTests()
         {
-            // As under Application.Run, the App's continuations come back to this UI thread.
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("AFF_DATA", Path.Combine(folder, "practice.json"));
             var user = new JsonFileSettingsManager(Path.Combine(folder, "user", "settings.json"), new FileSystem(), LogManager.GetLogger("User"));
@@ -81,6 +79,7 @@ namespace AlsaVia.Tests
             autoFormFiller = new AutoFormFiller(settingsManager, new FileSystem(), LogManager.GetLogger("AutoFormFiller"));
             mainForm = new MainForm(settingsManager, new[] { typeof(LicenceSettings), typeof(MiscellaneousSettings), typeof(NetworkSettings), typeof(ServerExtractAndImportSettings) }, fileTransferManager);
             mainForm.Show();
+            UseUIContext();
             var patientImporter = new PatientImporter(settingsManager, autoFormFiller, new FileSystem(), LogManager.GetLogger("PatientImporter"));
             app = new App(mainForm, settingsManager, autoFormFiller, fileTransferManager, patientImporter, registerAPI, new FileSystem());
         }
@@ -149,6 +148,7 @@ namespace AlsaVia.Tests
 
         private ToolStripItemCollection OpenTrayMenu(bool isAdvanced)
         {
+            UseUIContext();
             var menu = (ContextMenuStrip)typeof(MainForm).GetField("trayMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm);
             typeof(MainForm).GetMethod("OnTrayMenuOpening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mainForm, new object[] { menu, new CancelEventArgs() });
             if (isAdvanced)
@@ -159,6 +159,16 @@ namespace AlsaVia.Tests
             }
             return menu.Items;
         }
+
+        /// <summary>
+        /// The App's handlers started from here continue on the UI thread, as under
+        /// Application.Run, and not under the test framework's context, which would wait for them.
+        /// </summary>
+        private void UseUIContext()
+        {
+            SynchronizationContext.SetSynchronizationContext(new ControlContext(mainForm));
+        }
+
 
         private void Click(string text, bool isAdvanced = false)
         {
@@ -291,6 +301,7 @@ namespace AlsaVia.Tests
             ImportPatient(@"{""patient_id"":""42"",""name"":""Ann Lee""}");
             ConnectIPad();
 
+            UseUIContext();
             ((EventHandler)typeof(MainForm).GetField("TrayIconDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm))(mainForm, EventArgs.Empty);
             Choose(WaitForDialog());
 

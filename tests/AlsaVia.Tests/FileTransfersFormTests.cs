@@ -48,14 +48,15 @@ namespace AlsaVia.Tests
         [Fact]
         public void TransfersShowTheirProgressAndStateAndCancelEndsARunningOne()
         {
-            // Progress is reported through the context of this thread, whose messages Pump runs.
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var manager = new FileTransferManager(new FileSystem());
             var finished = new HeldDevice();
-            manager.ScheduleTransfer(finished, "/tmp/form.pdf", FileType.Print, false);
             using (var form = new FileTransfersForm(manager))
             {
                 form.Show();
+                // Progress comes back to this UI thread, as it does under Application.Run.
+                SynchronizationContext.SetSynchronizationContext(new ControlContext(form));
+                manager.ScheduleTransfer(finished, "/tmp/form.pdf", FileType.Print, false);
+                Pump(() => form.Controls[0] is ListView l && l.Items.Count == 1);
                 var list = (ObjectListView)typeof(FileTransfersForm).GetField("fileTransfersObjectListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 Assert.Single(list.Items.Cast<ListViewItem>());
 

@@ -76,4 +76,24 @@ namespace AlsaVia.Tests
                 Thread.Sleep(50);
         }
     }
+
+    /// <summary>
+    /// Posts to the thread that owns the control, whose messages the tests run with DoEvents, as
+    /// the program's context does under Application.Run.
+    /// </summary>
+    public sealed class ControlContext : SynchronizationContext
+    {
+        private readonly System.Windows.Forms.Control control;
+
+        public ControlContext(System.Windows.Forms.Control control)
+        {
+            this.control = control;
+        }
+
+        public override void Post(SendOrPostCallback d, object state) => control.BeginInvoke(d, state);
+
+        public override void Send(SendOrPostCallback d, object state) => control.Invoke(d, state);
+
+        public override SynchronizationContext CreateCopy() => new ControlContext(control);
+    }
 }
