@@ -47,7 +47,7 @@ namespace AlsaVia.GUI.FileTransfers
                 case TransferType.Outgoing:
                     return "upload";
             }
-            // Any type other than Receive or Send gets an empty image key.
+            // Any type other than Incoming or Outgoing gets an empty image key.
             return "";
         }
 
