@@ -120,9 +120,11 @@ namespace VelnoRa.Common.AFF
                 EventHandler exitedHandler = null;
                 exitedHandler = (sender, e) =>
                 {
-                    // Unhooks itself and stops both reads before taking the text, so the captured
-                    // output stays fixed for this run.
+                    // Unhooks itself, lets both reads reach the end of the streams (Exited can
+                    // come first), then stops them before taking the text, so the captured output
+                    // is complete and stays fixed for this run.
                     process.Exited -= exitedHandler;
+                    process.WaitForExit();
                     process.CancelOutputRead();
                     process.OutputDataReceived -= outputHandler;
                     var output = outputBuilder.ToString();
