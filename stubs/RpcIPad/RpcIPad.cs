@@ -6,7 +6,9 @@
 // (SendFile) that the PC then fetches from its GetFile.
 //
 //   mono rpc_ipad.exe --name "iPad 2" --folder DIR [--connect ADDRESS:PORT]
-// then on standard input: "patient NAME FILE", "document FILE", "busy on", "busy off", "quit".
+// then on standard input: "patient NAME FILE", "document FILE", "busy on", "busy off", "drop"
+// (closes the session with the PC, as an iPad leaving the network does; the next announce brings
+// it back), "quit".
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -127,8 +129,10 @@ namespace RpcIPad
                             iPad.Client.SendPatientAsync(parts[1], File.ReadAllText(string.Join(" ", parts.Skip(2)))).Wait();
                         else if (parts[0] == "document" && parts.Length > 1)
                             iPad.Client.SendDocumentToServerAsync(string.Join(" ", parts.Skip(1))).Wait();
+                        else if (parts[0] == "drop")
+                            iPad.Client.Session?.Dispose();
                         else
-                            Console.WriteLine("commands: patient NAME FILE, document FILE, busy on|off, quit");
+                            Console.WriteLine("commands: patient NAME FILE, document FILE, busy on|off, drop, quit");
                         Console.WriteLine("done " + line);
                     }
                     catch (Exception ex)

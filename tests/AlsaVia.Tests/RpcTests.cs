@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using AlsaVia.Common.FileTransfer;
@@ -17,22 +19,26 @@ using Xunit;
 namespace AlsaVia.Tests
 {
     /// <summary>
-    /// The PC's RPCHost and ServerDeviceHost joined as Program.ConfigureRpcHost joins them, with
-    /// the legacy iPad stand-in as the peer, on loopback: the port the PC's announce carries is
-    /// read from its listener.
+    /// The PC's RPCHost and ServerDeviceHost joined as Program.ConfigureRpcHost joins them, on this
+    /// machine, with the legacy iPad stand-in running as its own program in the network namespace
+    /// that stubs/ipad-network.sh makes (.ci/run makes it before the tests): the two find each
+    /// other by their multicast announces across the veth pair.
     /// </summary>
     public sealed class RpcTests : IDisposable
     {
+        private const string PCAddress = "10.213.7.1";
+        private const string IPadAddress = "10.213.7.2";
+
         private readonly string folder = Path.Combine(Path.GetTempPath(), "alsavia-rpc-" + Guid.NewGuid());
         private readonly RPCHost rpcHost = new RPCHost("RemoteFormControl", 10000);
         private readonly ServerDeviceHost serverHost;
-        private readonly RpcIPad.RpcIPad iPad;
+        private readonly IPadProgram iPad;
 
         public RpcTests()
         {
+            Assert.True(File.Exists("/run/netns/alsavia-ipad"), "The iPad's network namespace is missing: run stubs/ipad-network.sh as root.");
             serverHost = new ServerDeviceHost(rpcHost, new FileSystem(), LogManager.GetLogger("Server Host"));
-            rpcHost.Start();
-            iPad = new RpcIPad.RpcIPad("iPad 2", Path.Combine(folder, "ipad"));
+            iPad = new IPadProgram("iPad 2", Path.Combine(folder, "ipad"));
         }
 
         public void Dispose()
@@ -44,24 +50,37 @@ namespace AlsaVia.Tests
                 Directory.Delete(folder, true);
         }
 
-        private static int PortOf(RPCHost host)
-        {
-            var property = typeof(RPCHost).GetProperty("LocalPort", BindingFlags.NonPublic | BindingFlags.Instance);
-            StubServer.WaitFor(() => (int)property.GetValue(host) != 0);
-            return (int)property.GetValue(host);
-        }
-
         private IRemoteDevice WaitForIPad()
         {
-            StubServer.WaitFor(() => serverHost.GetDevices().Count == 1 && iPad.Client.Session != null);
+            StubServer.WaitFor(() => serverHost.GetDevices().Count == 1);
             return serverHost.GetDevices().Single();
         }
 
-        [Fact]
-        public async Task TheIPadConnectingToThePCIsOfferedAPrintJob()
+        /// <summary>
+        /// The port in the announce ("RPCHOST:RemoteFormControl", host ID, port) that the address
+        /// sends, heard as a PC on Windows hears it.
+        /// </summary>
+        private static async Task<int> AnnouncedPortAsync(string address)
         {
-            iPad.Start();
-            await iPad.ConnectAsync("127.0.0.1", PortOf(rpcHost));
+            var header = Encoding.UTF8.GetBytes("RPCHOST:RemoteFormControl");
+            using (var udpClient = new UdpClient())
+            {
+                udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, 3702));
+                udpClient.JoinMulticastGroup(IPAddress.Parse("239.255.255.250"), IPAddress.Parse(PCAddress));
+                while (true)
+                {
+                    var result = await StubServer.Within(udpClient.ReceiveAsync());
+                    if (result.RemoteEndPoint.Address.ToString() == address && result.Buffer.Length == header.Length + 20)
+                        return BitConverter.ToInt32(result.Buffer, header.Length + 16);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task TheIPadHearingThePCsAnnounceConnectsAndIsOfferedAPrintJob()
+        {
+            rpcHost.Start();
             var device = WaitForIPad();
             Assert.Equal("iPad 2", device.Name);
 
@@ -73,81 +92,126 @@ namespace AlsaVia.Tests
             Assert.Equal(new byte[] { 37, 80, 68, 70 }, File.ReadAllBytes(Path.Combine(folder, "ipad", "form.pdf")));
         }
 
+        /// <summary>
+        /// The PC's host is not started here: its own announce would bring the iPad to it first.
+        /// </summary>
         [Fact]
-        public async Task ThePCConnectingToTheIPadGetsPatientDataAndDocumentsFromIt()
+        public async Task ThePCHearingTheIPadsAnnounceConnectsAndGetsPatientDataAndDocumentsFromIt()
         {
-            var iPadHost = (RPCHost)typeof(RpcIPad.RpcIPad).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(iPad);
-            iPad.Start();
-            await rpcHost.ConnectAsync("127.0.0.1", PortOf(iPadHost));
+            await rpcHost.ConnectAsync(IPadAddress, await AnnouncedPortAsync(IPadAddress));
             WaitForIPad();
             var patient = new TaskCompletionSource<PatientEventArgs>();
             var document = new TaskCompletionSource<DocumentEventArgs>();
             serverHost.PatientDataReceived += (s, e) => patient.TrySetResult(e);
             serverHost.DocumentReceived += (s, e) => document.TrySetResult(e);
 
-            await iPad.Client.SendPatientAsync("Ann Lee", "{\"name\":\"Ann Lee\"}");
             Directory.CreateDirectory(folder);
+            var json = Path.Combine(folder, "ann.json");
+            File.WriteAllText(json, "{\"name\":\"Ann Lee\"}");
             var pdf = Path.Combine(folder, "consent.pdf");
             File.WriteAllBytes(pdf, new byte[] { 1, 2, 3 });
-            await iPad.Client.SendDocumentToServerAsync(pdf);
+            Assert.StartsWith("done", iPad.Command("patient Ann " + json));
+            Assert.StartsWith("done", iPad.Command("document " + pdf));
 
             var patientData = await StubServer.Within(patient.Task);
-            Assert.Equal("Ann Lee", patientData.PatientName);
+            Assert.Equal("Ann", patientData.PatientName);
             Assert.Equal("{\"name\":\"Ann Lee\"}", File.ReadAllText(patientData.FilePath));
             var received = await StubServer.Within(document.Task);
             Assert.Equal("consent.pdf", received.DocumentName);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(received.FilePath));
         }
 
+        /// <summary>
+        /// Calls from the PC's session to the iPad's "Client" object.
+        /// </summary>
         [Fact]
-        public async Task AnUnknownMethodComesBackAsARemoteException()
+        public async Task CallsAreAnsweredFailRemotelyOrTimeOutAndADroppedSessionIsRestored()
         {
-            iPad.Start();
-            await iPad.ConnectAsync("127.0.0.1", PortOf(rpcHost));
+            var established = new TaskCompletionSource<RPCSession>();
+            rpcHost.SessionEstablished += (s, e) =>
+            {
+                if (e.Session.Address == IPadAddress)
+                    established.TrySetResult(e.Session);
+            };
+            rpcHost.Start();
+            var session = await StubServer.Within(established.Task);
             WaitForIPad();
+            var client = (await session.GetRemoteObjects()).Single(o => o.Item2 == "Client").Item1;
+            using (var name = await session.CallRemoteMethod(client, "GetName"))
+                Assert.Equal("iPad 2", name.GetString());
 
-            var error = await Assert.ThrowsAsync<RemoteException>(() => iPad.Client.Session.CallRemoteMethod(iPad.Client.Session.GetRemoteObjects().Result.First(o => o.Item2 == "Server").Item1, "Format"));
+            var error = await Assert.ThrowsAsync<RemoteException>(() => session.CallRemoteMethod(client, "Format"));
             Assert.Contains("Format", error.Message);
+
+            iPad.Signal("STOP");
+            var started = DateTime.UtcNow;
+            await Assert.ThrowsAsync<TimeoutException>(() => session.CallRemoteMethod(client, "GetName"));
+            Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 14.5, 20);
+            iPad.Signal("CONT");
+
+            var disconnected = new TaskCompletionSource<bool>();
+            session.Disconnected += (s, e) => disconnected.TrySetResult(true);
+            iPad.Command("drop");
+            await StubServer.Within(disconnected.Task);
+            StubServer.WaitFor(() => session.IsConnected);
+            using (var name = await session.CallRemoteMethod(client, "GetName"))
+                Assert.Equal("iPad 2", name.GetString());
+
+            var disposed = false;
+            session.Disposed += (s, e) => disposed = true;
+            rpcHost.Dispose();
+            Assert.True(disposed);
+            Assert.True(session.IsDisposed);
         }
 
         /// <summary>
-        /// A session over a connection whose other end reads but never answers.
+        /// stubs/RpcIPad's rpc_ipad.exe in the iPad's network namespace, driven through its
+        /// standard input.
         /// </summary>
-        [Fact]
-        public async Task ACallWithoutAnswerTimesOutAndADroppedConnectionCanBeReplaced()
+        private sealed class IPadProgram : IDisposable
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Task<IConnection> Connect() => Task.Run<IConnection>(() =>
+            private readonly Process process;
+            private readonly BlockingCollection<string> output = new BlockingCollection<string>();
+
+            public IPadProgram(string name, string folder)
             {
-                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                socket.Connect(IPAddress.Loopback, port);
-                return new SocketConnection(socket, LogManager.GetLogger("Connection"));
-            });
-            var session = new RPCSession(Guid.NewGuid(), Guid.NewGuid(), await Connect(), 500);
-            var peer = listener.AcceptSocket();
-            var disconnected = new TaskCompletionSource<bool>();
-            var disposed = false;
-            session.Disconnected += (s, e) => disconnected.TrySetResult(true);
-            session.Disposed += (s, e) => disposed = true;
-            session.Start(CancellationToken.None);
+                var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rpc_ipad.exe");
+                process = Process.Start(new ProcessStartInfo("ip", $"netns exec alsavia-ipad mono \"{exe}\" --name \"{name}\" --folder \"{folder}\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                });
+                process.OutputDataReceived += (s, e) =>
+                {
+                    if (e.Data != null)
+                        output.Add(e.Data);
+                };
+                process.BeginOutputReadLine();
+            }
 
-            var started = DateTime.UtcNow;
-            await Assert.ThrowsAsync<TimeoutException>(() => session.GetRemoteObjects());
-            Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 400, 3000);
+            /// <summary>
+            /// Runs a command and returns its "done …" or "failed …" line.
+            /// </summary>
+            public string Command(string line)
+            {
+                process.StandardInput.WriteLine(line);
+                while (output.TryTake(out var answer, TimeSpan.FromSeconds(30)))
+                {
+                    if (answer == "done " + line || answer.StartsWith("failed " + line))
+                        return answer;
+                }
+                throw new TimeoutException(line);
+            }
 
-            peer.Close();
-            await StubServer.Within(disconnected.Task);
-            Assert.False(session.IsConnected);
-            session.SetConnection(await Connect());
-            Assert.True(session.IsConnected);
-            Assert.Throws<InvalidOperationException>(() => session.SetConnection(null));
+            public void Signal(string signal) => Process.Start("kill", $"-{signal} {process.Id}").WaitForExit();
 
-            session.Dispose();
-            Assert.True(disposed);
-            Assert.True(session.IsDisposed);
-            listener.Stop();
+            public void Dispose()
+            {
+                if (!process.HasExited)
+                    process.Kill();
+                process.WaitForExit();
+            }
         }
     }
 }
