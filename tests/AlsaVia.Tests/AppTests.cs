@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -10,12 +12,15 @@ using System.Windows.Forms;
 using AlsaVia.Common;
 using AlsaVia.Common.FileTransfer;
 using AlsaVia.Common.GUI;
+using AlsaVia.GUI.FileTransfers;
+using AlsaVia.RPC;
 using AlsaVia.Server;
 using AlsaVia.Server.API;
 using AlsaVia.Server.ExtractAndImport;
 using AlsaVia.Server.GUI;
 using AlsaVia.Server.Launcher.API;
 using AlsaVia.Server.Program;
+using AlsaVia.Server.RPC;
 using AlsaVia.Server.Relay;
 using AlsaVia.Server.Settings.Misc;
 using Newtonsoft.Json.Linq;
@@ -58,6 +63,8 @@ namespace AlsaVia.Tests
         private StubServer relay;
         private MessageChannel messageChannel;
         private RelayIPad.RelayIPad iPad;
+        private RPCHost rpcHost;
+        private IPadProgram rpcIPad;
 
         public AppTests()
         {
@@ -89,6 +96,8 @@ namespace AlsaVia.Tests
             foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f != mainForm).ToList())
                 form.Dispose();
             iPad?.Dispose();
+            rpcIPad?.Dispose();
+            rpcHost?.Dispose();
             messageChannel?.CloseAsync(CancellationToken.None).Wait(3000);
             app.Dispose();
             mainForm.Dispose();
@@ -201,6 +210,48 @@ namespace AlsaVia.Tests
             Pump(() => iPad.PC != null && OpenTrayMenu(false).Cast<ToolStripItem>().Any(i => i.Text == "iPad 1"));
         }
 
+        /// <summary>
+        /// The RPC host joined as Program.ConfigureRpcHost joins it, and the legacy iPad stand-in
+        /// in its network namespace, which finds the PC by its announce.
+        /// </summary>
+        private void ConnectRpcIPad()
+        {
+            rpcHost = new RPCHost("RemoteFormControl", 10000);
+            app.SetServerHost(new ServerDeviceHost(rpcHost, new FileSystem(), LogManager.GetLogger("Server Host")));
+            rpcHost.Start();
+            rpcIPad = new IPadProgram("iPad 2", Path.Combine(folder, "ipad"));
+            Pump(() => OpenTrayMenu(false).Cast<ToolStripItem>().Any(i => i.Text == "iPad 2"));
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                yield return control;
+                foreach (var child in AllControls(control))
+                    yield return child;
+            }
+        }
+
+        /// <summary>
+        /// Answers the next file dialog as a user does: types the file names into it and presses
+        /// its Open or Save button (Mono's dialog, shown modally by the App's handler).
+        /// </summary>
+        private static void AnswerFileDialog(string fileNames)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+                if (dialog == null)
+                    return;
+                timer.Dispose();
+                AllControls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = fileNames;
+                AllControls(dialog).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+            };
+            timer.Start();
+        }
+
         private static SelectDeviceDialog WaitForDialog()
         {
             SelectDeviceDialog dialog = null;
@@ -282,17 +333,28 @@ namespace AlsaVia.Tests
             Assert.Equal(1, (int)Practice["patients"]["42"]["history_imported"]);
         }
 
-        [Fact]
-        public void ConfigYmlIsWrittenWhenTheAutomationPageChanges()
+        /// <summary>
+        /// Each practice software has its own generator of the form filler's configuration.
+        /// </summary>
+        [Theory]
+        [InlineData(PracticeSoftware.Dentrix, "dentrix")]
+        [InlineData(PracticeSoftware.DentrixEnterprise, "dentrix_enterprise")]
+        [InlineData(PracticeSoftware.Eaglesoft, "eaglesoft")]
+        [InlineData(PracticeSoftware.OpenDental, "open_dental")]
+        [InlineData(PracticeSoftware.PracticeWeb, "practice_web")]
+        [InlineData(PracticeSoftware.EasyDental, "easy_dental")]
+        [InlineData(PracticeSoftware.Other, "other")]
+        public void ConfigYmlIsWrittenWhenTheAutomationPageChanges(PracticeSoftware practiceSoftware, string dentalSystemName)
         {
             var configPath = Path.Combine(ApplicationInfo.CommonDataDirectory, "config.yml");
             File.Delete(configPath);
             var extract = settingsManager.GetSettings<ServerExtractAndImportSettings>();
-            extract.PracticeSoftware = PracticeSoftware.OpenDental;
+            extract.PracticeSoftware = practiceSoftware;
+            extract.ImportTimeoutSeconds++;
 
             settingsManager.SaveSettings(extract);
 
-            Assert.Contains("dental_system_name: open_dental", File.ReadAllText(configPath));
+            Assert.Contains("dental_system_name: " + dentalSystemName + "\n", File.ReadAllText(configPath).Replace("\r\n", "\n"));
         }
 
         [Fact]
@@ -318,6 +380,103 @@ namespace AlsaVia.Tests
             Click("iPad 1");
 
             Assert.Equal("Ann Lee", (string)JObject.Parse(File.ReadAllText(WaitForIPadFile("*"))).Property("name").Value);
+        }
+
+        [Fact]
+        public void SendCurrentPatientToAnIPadOverTheLegacyRpc()
+        {
+            ImportPatient(@"{""patient_id"":""42"",""name"":""Ann Lee""}");
+            ConnectRpcIPad();
+
+            Click("iPad 2");
+
+            Assert.Equal("Ann Lee", (string)JObject.Parse(File.ReadAllText(WaitForIPadFile("patient-*.json")))["name"]);
+        }
+
+        [Fact]
+        public void LoadPatientWithNoPatientOpenWarnsAndOffersNoDevice()
+        {
+            ConnectIPad();
+
+            UseUIContext();
+            ((EventHandler)typeof(MainForm).GetField("TrayIconDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm))(mainForm, EventArgs.Empty);
+
+            // Mono shows the tray icon's balloon as a window of its own.
+            Func<bool> warned = () => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "BalloonWindow" && f.Text == "Failed to load patient.");
+            Pump(warned);
+            Assert.True(warned());
+            Assert.Empty(Application.OpenForms.OfType<SelectDeviceDialog>());
+        }
+
+        [Fact]
+        public void LoadFormsSendsTheChosenPdfsToTheChosenIPad()
+        {
+            ConnectIPad();
+            File.WriteAllBytes(Path.Combine(folder, "intake.pdf"), new byte[] { 37, 80, 68, 70 });
+            File.WriteAllBytes(Path.Combine(folder, "consent.pdf"), new byte[] { 37, 80, 68, 70, 49 });
+
+            Click("Load Forms onto iPads...");
+            AnswerFileDialog($"\"{Path.Combine(folder, "intake.pdf")}\" \"{Path.Combine(folder, "consent.pdf")}\"");
+            Choose(WaitForDialog());
+
+            Pump(() => fileTransferManager.Transfers.Count == 2 && fileTransferManager.Transfers.All(t => t.State == FileTransferState.Finished));
+            Assert.All(fileTransferManager.Transfers, t => Assert.Equal(FileType.Document, t.FileType));
+            Assert.Equal(new byte[] { 37, 80, 68, 70, 49 }, File.ReadAllBytes(Path.Combine(folder, "ipad", "consent.pdf")));
+            Assert.True(File.Exists(Path.Combine(folder, "ipad", "intake.pdf")));
+            Assert.Single(Application.OpenForms.OfType<FileTransfersForm>());
+        }
+
+        [Fact]
+        public void CollectLogsArchivesTheProgramsLogs()
+        {
+            var logs = Path.Combine(ApplicationInfo.UserDataDirectory, "logs");
+            Directory.CreateDirectory(logs);
+            File.WriteAllText(Path.Combine(logs, "AlsaVia.log"), "Application started.");
+            var archive = Path.Combine(folder, "logs.zip");
+
+            AnswerFileDialog(archive);
+            Click("Collect logs...", true);
+
+            Pump(() => File.Exists(archive) && new FileInfo(archive).Length > 0);
+            using (var zip = ZipFile.OpenRead(archive))
+            using (var reader = new StreamReader(zip.GetEntry("AlsaVia/AlsaVia.log").Open()))
+                Assert.Equal("Application started.", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void ExitClosesTheProgram()
+        {
+            var closed = false;
+            mainForm.FormClosed += (s, e) => closed = true;
+
+            Click("Exit");
+
+            Pump(() => closed);
+            Assert.True(closed);
+        }
+
+        /// <summary>
+        /// Started with a patient file as its only argument, the program imports it through the
+        /// form filler beside it and exits without a window.
+        /// </summary>
+        [Fact]
+        public void TheProgramGivenAPatientFileImportsItAndExits()
+        {
+            var formFiller = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoFormFiller");
+            Directory.CreateDirectory(formFiller);
+            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(FormFillerTests.FormFillerPath)))
+                File.Copy(file, Path.Combine(formFiller, Path.GetFileName(file)), true);
+            var patient = Path.Combine(folder, "Ann Lee.pat");
+            File.WriteAllText(patient, @"{""patient_id"":""42"",""name"":""Ann Lee""}");
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AlsaVia.exe")}\" \"{patient}\"") { UseShellExecute = false };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+
+            using (var program = Process.Start(start))
+            {
+                Assert.True(program.WaitForExit(60000));
+                Assert.Equal(0, program.ExitCode);
+            }
+            Assert.Equal("Ann Lee", (string)Practice["patients"]["42"]["name"]);
         }
 
         [Fact]

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -162,56 +160,6 @@ namespace AlsaVia.Tests
             rpcHost.Dispose();
             Assert.True(disposed);
             Assert.True(session.IsDisposed);
-        }
-
-        /// <summary>
-        /// stubs/RpcIPad's rpc_ipad.exe in the iPad's network namespace, driven through its
-        /// standard input.
-        /// </summary>
-        private sealed class IPadProgram : IDisposable
-        {
-            private readonly Process process;
-            private readonly BlockingCollection<string> output = new BlockingCollection<string>();
-
-            public IPadProgram(string name, string folder)
-            {
-                var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rpc_ipad.exe");
-                process = Process.Start(new ProcessStartInfo("ip", $"netns exec alsavia-ipad mono \"{exe}\" --name \"{name}\" --folder \"{folder}\"")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                });
-                process.OutputDataReceived += (s, e) =>
-                {
-                    if (e.Data != null)
-                        output.Add(e.Data);
-                };
-                process.BeginOutputReadLine();
-            }
-
-            /// <summary>
-            /// Runs a command and returns its "done …" or "failed …" line.
-            /// </summary>
-            public string Command(string line)
-            {
-                process.StandardInput.WriteLine(line);
-                while (output.TryTake(out var answer, TimeSpan.FromSeconds(30)))
-                {
-                    if (answer == "done " + line || answer.StartsWith("failed " + line))
-                        return answer;
-                }
-                throw new TimeoutException(line);
-            }
-
-            public void Signal(string signal) => Process.Start("kill", $"-{signal} {process.Id}").WaitForExit();
-
-            public void Dispose()
-            {
-                if (!process.HasExited)
-                    process.Kill();
-                process.WaitForExit();
-            }
         }
     }
 }

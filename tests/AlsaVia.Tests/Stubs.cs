@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -95,5 +96,55 @@ namespace AlsaVia.Tests
         public override void Send(SendOrPostCallback d, object state) => control.Invoke(d, state);
 
         public override SynchronizationContext CreateCopy() => new ControlContext(control);
+    }
+
+    /// <summary>
+    /// stubs/RpcIPad's rpc_ipad.exe in the iPad's network namespace, driven through its
+    /// standard input. Needs the namespace that stubs/ipad-network.sh makes.
+    /// </summary>
+    internal sealed class IPadProgram : IDisposable
+    {
+        private readonly Process process;
+        private readonly BlockingCollection<string> output = new BlockingCollection<string>();
+
+        public IPadProgram(string name, string folder)
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rpc_ipad.exe");
+            process = Process.Start(new ProcessStartInfo("ip", $"netns exec alsavia-ipad mono \"{exe}\" --name \"{name}\" --folder \"{folder}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            process.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data != null)
+                    output.Add(e.Data);
+            };
+            process.BeginOutputReadLine();
+        }
+
+        /// <summary>
+        /// Runs a command and returns its "done …" or "failed …" line.
+        /// </summary>
+        public string Command(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            while (output.TryTake(out var answer, TimeSpan.FromSeconds(30)))
+            {
+                if (answer == "done " + line || answer.StartsWith("failed " + line))
+                    return answer;
+            }
+            throw new TimeoutException(line);
+        }
+
+        public void Signal(string signal) => Process.Start("kill", $"-{signal} {process.Id}").WaitForExit();
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+        }
     }
 }
