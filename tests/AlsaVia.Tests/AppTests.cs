@@ -273,6 +273,62 @@ namespace AlsaVia.Tests
             return path;
         }
 
+        /// <summary>
+        /// Program's start as OnMainFormShown runs it once the form is shown, with this test's
+        /// settings, form filler and RegisterAPI in Program's fields. The forms server refuses the
+        /// licence, so the program warns and opens the Account page, at start and again when the
+        /// account changes.
+        /// </summary>
+        [Fact]
+        public void TheLicenceIsCheckedAtStartAndAfterTheAccountChanges()
+        {
+            var licence = settingsManager.GetSettings<LicenceSettings>();
+            licence.EMail = EMail;
+            licence.Password = "secret";
+            settingsManager.SaveSettings(licence);
+            const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+            typeof(Program).GetField("settingsManager", Static).SetValue(null, settingsManager);
+            typeof(Program).GetField("autoFormFiller", Static).SetValue(null, autoFormFiller);
+            typeof(Program).GetField("fileTransferManager", Static).SetValue(null, fileTransferManager);
+            typeof(Program).GetField("registerAPI", Static).SetValue(null, registerAPI);
+            typeof(Program).GetField("mainForm", Static).SetValue(null, mainForm);
+            var warnings = 0;
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (box == null)
+                    return;
+                warnings++;
+                box.Close();
+            };
+            timer.Start();
+            try
+            {
+                UseUIContext();
+                typeof(Program).GetMethod("OnMainFormShown", Static).Invoke(null, new object[] { mainForm, EventArgs.Empty });
+
+                Pump(() => warnings == 1 && Application.OpenForms.OfType<SettingsForm>().Any(), 30);
+                Pump(() => false, 3);
+                Assert.Equal(1, warnings);
+                Assert.False(autoFormFiller.IsLicensed);
+                Assert.Equal("Account", AllControls(Application.OpenForms.OfType<SettingsForm>().Single()).OfType<TabControl>().First().SelectedTab.Name);
+
+                licence = settingsManager.GetSettings<LicenceSettings>();
+                licence.EMail = "front@practice.example";
+                settingsManager.SaveSettings(licence);
+
+                Pump(() => warnings == 2, 30);
+                Assert.Equal(2, warnings);
+            }
+            finally
+            {
+                timer.Dispose();
+                ((IDisposable)typeof(Program).GetField("app", Static).GetValue(null))?.Dispose();
+                ((IDisposable)typeof(Program).GetField("rpcHost", Static).GetValue(null))?.Dispose();
+            }
+        }
+
         [Fact]
         public void TheTrayMenuOffersTheWebPortalOnlyWithAToken()
         {
