@@ -389,6 +389,30 @@ namespace AlsaVia.Tests
             Assert.Equal(1, (int)Practice["patients"]["42"]["history_imported"]);
         }
 
+        [Fact]
+        public void SettingsEditedOnEachPageAreSavedByTheSettingsWindow()
+        {
+            mainForm.ShowSettings();
+            Pump(() => Application.OpenForms.OfType<SettingsForm>().Any());
+            var window = Application.OpenForms.OfType<SettingsForm>().Single();
+            T Field<T>(string name) where T : Control => AllControls(window).OfType<T>().Single(c => c.Name == name);
+
+            Field<TextBox>("emailTextBox").Text = "front@practice.example";
+            Field<CheckBox>("shouldDeleteOldPATFilesCheckBox").Checked = false;
+            Field<CheckBox>("useRelayConnectionsCheckBox").Checked = false;
+            Field<CheckBox>("lockMouseCheckBox").Checked = !Field<CheckBox>("lockMouseCheckBox").Checked;
+            var lockMouse = Field<CheckBox>("lockMouseCheckBox").Checked;
+            AllControls(window).OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+
+            var user = new JsonFileSettingsManager(Path.Combine(folder, "user", "settings.json"), new FileSystem(), LogManager.GetLogger("User"));
+            var global = new JsonFileSettingsManager(Path.Combine(folder, "global", "settings.json"), new FileSystem(), LogManager.GetLogger("Global"));
+            Assert.Equal("front@practice.example", user.GetSettings<LicenceSettings>().EMail);
+            Assert.False(user.GetSettings<MiscellaneousSettings>().ShouldDeleteOldPatientFiles);
+            Assert.False(global.GetSettings<NetworkSettings>().UseRelayConnections);
+            Assert.Equal(lockMouse, global.GetSettings<ServerExtractAndImportSettings>().LockMouseDuringImport);
+            Assert.True(window.IsDisposed);
+        }
+
         /// <summary>
         /// Each practice software has its own generator of the form filler's configuration.
         /// </summary>
