@@ -58,11 +58,12 @@ mono "$out/AlsaVia.exe" "$@" > "$run/alsavia.out" 2>&1 &
 app=$!
 if [ -n "${WAIT:-}" ]; then
   sleep "$WAIT"
-  import -window root "${SCREENSHOT:-$run/screen.png}"
+  shot=${SCREENSHOT:-$run/screen.png}
+  import -window root "$shot"
   # Answers the licence warning; the settings window it opens is the second screenshot.
   xdotool key Return
   sleep 5
-  import -window root "${SCREENSHOT%.png}-settings.png" 2>/dev/null || import -window root "$run/screen-settings.png"
+  import -window root "${shot%.png}-settings.png"
   kill $app 2>/dev/null || true
 else
   wait $app
