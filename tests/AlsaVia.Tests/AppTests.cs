@@ -607,15 +607,18 @@ namespace AlsaVia.Tests
         }
 
         [Fact]
-        public void PatientDataFromAnIPadIsImportedByTheFormFiller()
+        public void PatientDataFromAnIPadIsImportedByTheFormFillerAndOldFilesAreCleaned()
         {
             ConnectIPad();
             var patient = Path.Combine(folder, "Bo Chan.json");
             File.WriteAllText(patient, @"{""patient_id"":""7"",""name"":""Bo Chan""}");
+            Directory.CreateDirectory(Path.Combine(folder, "patients"));
+            var old = Path.Combine(folder, "patients", "Ann Lee-" + DateTime.Now.AddDays(-20).ToString(PatientImporter.DateTimeFormat) + ".pat");
+            File.WriteAllText(old, "{}");
 
             Task.Run(() => iPad.SendToPCAsync(patient, "patient")).Wait();
 
-            Pump(() => Practice?["patients"]?["7"] != null);
+            Pump(() => Practice?["patients"]?["7"] != null && !File.Exists(old));
             Assert.Equal("Bo Chan", (string)Practice["patients"]["7"]["name"]);
             Assert.Empty(Directory.GetFiles(Path.Combine(folder, "patients"), "*.json"));
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "patients")));
