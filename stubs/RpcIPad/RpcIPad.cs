@@ -239,6 +239,9 @@ namespace RpcIPad
 
         private byte[] FetchFromServer(Guid fileID)
         {
+            // The PC can call before this side's Started handler has found its Server and set Session.
+            if (!SpinWait.SpinUntil(() => Session != null, 10000))
+                throw new InvalidOperationException("No session with the PC.");
             using (var parameters = new RPCData { fileID })
             using (var result = Session.CallRemoteMethod(GetServerIDAsync().Result, "GetFile", parameters).Result)
                 return result.GetBytes(result.GetUInt());

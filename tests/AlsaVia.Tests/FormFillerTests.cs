@@ -38,7 +38,19 @@ namespace AlsaVia.Tests
         public void Dispose()
         {
             settingsManager.Dispose();
-            Directory.Delete(folder, true);
+            // A cancelled run's stand-in is not stopped by AutoFormFiller and may still be taking its lock file here.
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    Directory.Delete(folder, true);
+                    return;
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         private string PatientFile(string json)
