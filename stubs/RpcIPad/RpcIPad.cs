@@ -170,6 +170,11 @@ namespace RpcIPad
 
         public RPCSession Session { get; internal set; }
 
+        /// <summary>
+        /// Session, once set: the PC can call, or be called, before this side's Started handler has found its Server.
+        /// </summary>
+        private RPCSession PCSession => SpinWait.SpinUntil(() => Session != null, 10000) ? Session : throw new InvalidOperationException("No session with the PC.");
+
         public RPCData Call(string methodName, RPCData parameters)
         {
             var result = new RPCData();
@@ -218,7 +223,7 @@ namespace RpcIPad
         public async Task SendPatientAsync(string patientName, string json)
         {
             using (var parameters = new RPCData { patientName, json })
-                (await Session.CallRemoteMethod(await GetServerIDAsync(), "EditJsonCompleted", parameters)).Dispose();
+                (await PCSession.CallRemoteMethod(await GetServerIDAsync(), "EditJsonCompleted", parameters)).Dispose();
         }
 
         /// <summary>
@@ -229,21 +234,18 @@ namespace RpcIPad
             var fileID = Guid.NewGuid();
             offeredFiles[fileID] = path;
             using (var parameters = new RPCData { Path.GetFileName(path), fileID })
-                (await Session.CallRemoteMethod(await GetServerIDAsync(), "SendFile", parameters)).Dispose();
+                (await PCSession.CallRemoteMethod(await GetServerIDAsync(), "SendFile", parameters)).Dispose();
         }
 
         private async Task<Guid> GetServerIDAsync()
         {
-            return (await Session.GetRemoteObjects()).First(o => o.Item2 == "Server").Item1;
+            return (await PCSession.GetRemoteObjects()).First(o => o.Item2 == "Server").Item1;
         }
 
         private byte[] FetchFromServer(Guid fileID)
         {
-            // The PC can call before this side's Started handler has found its Server and set Session.
-            if (!SpinWait.SpinUntil(() => Session != null, 10000))
-                throw new InvalidOperationException("No session with the PC.");
             using (var parameters = new RPCData { fileID })
-            using (var result = Session.CallRemoteMethod(GetServerIDAsync().Result, "GetFile", parameters).Result)
+            using (var result = PCSession.CallRemoteMethod(GetServerIDAsync().Result, "GetFile", parameters).Result)
                 return result.GetBytes(result.GetUInt());
         }
 
