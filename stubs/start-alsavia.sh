@@ -1,9 +1,10 @@
 #!/usr/bin/env bash
 # Starts AlsaVia under Xvfb (with a system tray) against the stand-ins, on this machine only:
-# in a network namespace of its own (loopback only) and a mount namespace whose /etc/hosts points
-# the forms server and relay names at 127.0.0.1. A local CA, trusted by Mono through cert-sync,
-# signs the HTTPS and WSS certificates. Needs root (unshare), mono, xvfb, trayer, openssl,
-# python3-websockets. A screenshot of the screen is written to $SCREENSHOT after $WAIT seconds;
+# in a network namespace of its own, joined to the iPads' network of stubs/ipad-network.sh as
+# 10.213.7.3 (made first if missing), and a mount namespace whose /etc/hosts points the forms
+# server and relay names at 127.0.0.1. A local CA, trusted by Mono through cert-sync, signs the
+# HTTPS and WSS certificates. Needs root (unshare), mono, xvfb, trayer, openssl, xxd, iproute2,
+# python3-websockets; WAIT needs imagemagick and xdotool. A screenshot of the screen is written to $SCREENSHOT after $WAIT seconds;
 # then answers the warning with Return and writes a second one, <name>-settings.png;
 # with WAIT unset the program keeps running until Exit is chosen from the tray menu.
 #   bash stubs/start-alsavia.sh [patient file]
@@ -22,10 +23,16 @@ if [ -z "${ALSAVIA_IN_NAMESPACE:-}" ]; then
     openssl x509 -req -in "$run/server.csr" -CA "$run/ca.crt" -CAkey "$run/ca.key" -CAcreateserial -days 30 -extfile "$run/san.ext" -out "$run/server.crt" 2>/dev/null
   fi
   cert-sync --user "$run/ca.crt" >/dev/null
+  ip -n alsavia-ipad link show ipad-lan >/dev/null 2>&1 || bash "$root/stubs/ipad-network.sh"
   exec env ALSAVIA_IN_NAMESPACE=1 unshare --mount --net -- bash "$0" "$@"
 fi
 
 ip link set lo up
+# AlsaVia's end of the iPads' network, where the legacy RPC announces it; gone with the namespace.
+ip link add alsavia-app type veth peer name alsavia-app-lan netns alsavia-ipad
+ip -n alsavia-ipad link set alsavia-app-lan master ipad-lan up
+ip addr add 10.213.7.3/24 dev alsavia-app
+ip link set alsavia-app up
 printf '127.0.0.1 localhost %s\n127.0.0.1 forms.forms-server.example relay2.production.example\n' "$(hostname)" > "$run/hosts"
 mount --bind "$run/hosts" /etc/hosts
 
@@ -52,7 +59,7 @@ python3 "$root/stubs/forms-server/forms_server.py" --port 443 --data "$run/forms
 export DISPLAY=:${XDISPLAY:-77}
 Xvfb "$DISPLAY" -screen 0 1280x800x24 >/dev/null 2>&1 &
 sleep 1
-trayer --edge bottom --align right --widthtype pixel --width 120 --heighttype pixel --height 28 >/dev/null 2>&1 &
+trayer --edge top --align left --widthtype pixel --width 120 --heighttype pixel --height 28 >/dev/null 2>&1 &
 sleep 1
 mono "$out/AlsaVia.exe" "$@" > "$run/alsavia.out" 2>&1 &
 app=$!
@@ -66,6 +73,6 @@ if [ -n "${WAIT:-}" ]; then
   import -window root "${shot%.png}-settings.png"
   kill $app 2>/dev/null || true
 else
-  wait $app
+  wait $app || true
 fi
 kill $(jobs -p) 2>/dev/null || true

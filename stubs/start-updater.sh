@@ -25,7 +25,9 @@ if [ -n "${INSTALLED-1.0.0}" ]; then
   mkdir -p "$uninstall"
   printf '<values><value name="DisplayName" type="string">VelnoRa Suite</value><value name="DisplayVersion" type="string">%s</value></values>' "${INSTALLED:-1.0.0}" > "$uninstall/values.xml"
 fi
-[ -n "${SERVER_DOWN:-}" ] || python3 -m http.server 881 --bind 127.0.0.1 --directory "$run/www" > "$run/update-server.log" 2>&1 &
+if [ -z "${SERVER_DOWN:-}" ]; then
+  python3 -m http.server 881 --bind 127.0.0.1 --directory "$run/www" > "$run/update-server.log" 2>&1 &
+fi
 updates="$root/005_AlsaViaServerProgram/bin/Debug/net48/Updates"
 rm -f "$run/updater.lock"
 mono-service -l:"$run/updater.lock" -d:"$updates" "$updates/VelnoRa.Updater.exe"
