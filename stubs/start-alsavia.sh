@@ -4,9 +4,10 @@
 # 10.213.7.3 (made first if missing), and a mount namespace whose /etc/hosts points the forms
 # server and relay names at 127.0.0.1. A local CA, trusted by Mono through cert-sync, signs the
 # HTTPS and WSS certificates. Needs root (unshare), mono, xvfb, trayer, openssl, xxd, iproute2,
-# python3-websockets; WAIT needs imagemagick and xdotool. A screenshot of the screen is written to $SCREENSHOT after $WAIT seconds;
-# then answers the warning with Return and writes a second one, <name>-settings.png;
-# with WAIT unset the program keeps running until Exit is chosen from the tray menu.
+# python3-websockets; WAIT needs imagemagick and xdotool. A screenshot of the screen is written
+# to $SCREENSHOT after $WAIT seconds; then answers the warning with Return and writes a second
+# one, <name>-settings.png; with WAIT unset the program keeps running until Exit is chosen from
+# the tray menu.
 #   bash stubs/start-alsavia.sh [patient file]
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
