@@ -16,9 +16,10 @@ mkdir -p "$run"
 
 if [ -z "${ALSAVIA_IN_NAMESPACE:-}" ]; then
   dotnet build "$root/AlsaVia.sln" -v q -nologo >/dev/null
-  # Local CA and the two server certificates.
+  # Local CA and the two server certificates. Each CA has a name of its own: Mono's store files
+  # a CA under a hash of its name, and cert-sync drops a CA whose name an earlier one had.
   if [ ! -f "$run/ca.crt" ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj "/CN=AlsaVia stand-ins CA" -keyout "$run/ca.key" -out "$run/ca.crt" 2>/dev/null
+    openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj "/CN=AlsaVia stand-ins CA $(openssl rand -hex 4)" -keyout "$run/ca.key" -out "$run/ca.crt" 2>/dev/null
     openssl req -newkey rsa:2048 -nodes -subj "/CN=stand-ins" -keyout "$run/server.key" -out "$run/server.csr" 2>/dev/null
     printf 'subjectAltName=DNS:forms.forms-server.example,DNS:relay2.production.example\n' > "$run/san.ext"
     openssl x509 -req -in "$run/server.csr" -CA "$run/ca.crt" -CAkey "$run/ca.key" -CAcreateserial -days 30 -extfile "$run/san.ext" -out "$run/server.crt" 2>/dev/null

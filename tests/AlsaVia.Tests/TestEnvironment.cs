@@ -19,12 +19,15 @@ namespace AlsaVia.Tests
 {
     /// <summary>
     /// The tests run inside the test host, so ApplicationInfo is pointed at the AlsaVia.exe built
-    /// beside them, as if the program were running from this folder, and the user's data goes to
-    /// a folder of the test run.
+    /// beside them, as if the program were running from this folder, and the user's data and the
+    /// machine's common data go to a folder of the test run. The program makes the common data
+    /// folder when it first saves its global settings there; the tests keep those settings
+    /// elsewhere, so the folder is made here, as after a first start.
     /// </summary>
     internal static class TestEnvironment
     {
         public static readonly string UserConfigFolder = Path.Combine(Path.GetTempPath(), "alsavia-tests-" + Guid.NewGuid());
+        private static readonly string CommonDataFolder = Path.Combine(UserConfigFolder, "common", "Alnevex", "AlsaVia");
 
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Initialize()
@@ -33,6 +36,9 @@ namespace AlsaVia.Tests
             var programPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AlsaVia.exe");
             typeof(ApplicationInfo).GetField("LazyLocation", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new Lazy<string>(() => programPath));
+            typeof(ApplicationInfo).GetField("LazyCommonDataDirectory", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, new Lazy<string>(() => CommonDataFolder));
+            Directory.CreateDirectory(CommonDataFolder);
         }
     }
 }
