@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -59,8 +60,26 @@ namespace AlsaVia.Tests
         {
             iPad = new RelayIPad.RelayIPad(new Uri("ws://127.0.0.1:" + relay.Port), EMail, "iPad 1", Path.Combine(folder, "ipad"), new IPAddress[0]);
             await iPad.StartAsync();
-            StubServer.WaitFor(() => relayHost.GetDevices().Count == 1 && iPad.PC != null);
-            return relayHost.GetDevices().Single();
+            StubServer.WaitFor(() => Devices().Count == 1 && iPad.PC != null);
+            return Devices().Single();
+        }
+
+        /// <summary>
+        /// The office changes its online list on the relay connection's thread while GetDevices
+        /// reads it, as in the program; a read that meets a change is made again.
+        /// </summary>
+        private IReadOnlyList<IRemoteDevice> Devices()
+        {
+            while (true)
+            {
+                try
+                {
+                    return relayHost.GetDevices();
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
         }
 
         private string CreateFile(string name, int size)
@@ -80,13 +99,13 @@ namespace AlsaVia.Tests
             Assert.True(device.IsAvailable);
 
             await iPad.SetBusyAsync(true);
-            StubServer.WaitFor(() => !relayHost.GetDevices().Single().IsAvailable);
-            Assert.False(relayHost.GetDevices().Single().IsAvailable);
+            StubServer.WaitFor(() => !Devices().Single().IsAvailable);
+            Assert.False(Devices().Single().IsAvailable);
 
             iPad.Dispose();
             iPad = null;
-            StubServer.WaitFor(() => relayHost.GetDevices().Count == 0);
-            Assert.Empty(relayHost.GetDevices());
+            StubServer.WaitFor(() => Devices().Count == 0);
+            Assert.Empty(Devices());
         }
 
         [Theory]
@@ -192,10 +211,10 @@ namespace AlsaVia.Tests
             using (var silent = new MessageChannel(EMail, "iPad 2", "ipad", "pc", silentConnection, new LocalNetworkConnection(new DeviceID(Guid.NewGuid()), LogManager.GetLogger("Silent")) { Addresses = new IPAddress[0] }, LogManager.GetLogger("Silent")) { Password = "ipad" })
             {
                 await silent.OpenAsync(CancellationToken.None);
-                StubServer.WaitFor(() => relayHost.GetDevices().Count == 1);
+                StubServer.WaitFor(() => Devices().Count == 1);
 
                 var started = DateTime.UtcNow;
-                var error = await Assert.ThrowsAsync<FileTransferException>(() => relayHost.GetDevices().Single().SendFileAsync(CreateFile("form.pdf", 100), FileType.Print, new Progress<int>(), CancellationToken.None));
+                var error = await Assert.ThrowsAsync<FileTransferException>(() => Devices().Single().SendFileAsync(CreateFile("form.pdf", 100), FileType.Print, new Progress<int>(), CancellationToken.None));
 
                 Assert.Equal("Sending file timed out.", error.Message);
                 Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 2.5, 10);
