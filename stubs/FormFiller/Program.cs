@@ -54,7 +54,8 @@ namespace FormFiller
         }
 
         /// <summary>
-        /// One run at a time works on the practice's data.
+        /// One run at a time works on the practice's data. The lock file holds the run's process
+        /// ID, so the lock of a run that was killed is taken over.
         /// </summary>
         private static IDisposable Lock(string lockPath)
         {
@@ -62,10 +63,26 @@ namespace FormFiller
             {
                 try
                 {
-                    return new FileStream(lockPath, FileMode.CreateNew, FileAccess.Write, FileShare.None);
+                    var stream = new FileStream(lockPath, FileMode.CreateNew, FileAccess.Write, FileShare.None);
+                    var id = System.Text.Encoding.ASCII.GetBytes(System.Diagnostics.Process.GetCurrentProcess().Id.ToString());
+                    stream.Write(id, 0, id.Length);
+                    stream.Flush();
+                    return stream;
                 }
                 catch (IOException) when (File.Exists(lockPath) && DateTime.UtcNow < deadline)
                 {
+                    try
+                    {
+                        if (int.TryParse(File.ReadAllText(lockPath), out var owner))
+                            System.Diagnostics.Process.GetProcessById(owner);
+                    }
+                    catch (ArgumentException)
+                    {
+                        File.Delete(lockPath);
+                    }
+                    catch (IOException)
+                    {
+                    }
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace AlsaVia.Tests
         public void Dispose()
         {
             settingsManager.Dispose();
-            // A cancelled run's stand-in is not stopped by AutoFormFiller and may still be taking its lock file here.
+            // A cancelled run's stand-in is killed, but may not have ended yet.
             for (var attempt = 1; ; attempt++)
             {
                 try
@@ -90,6 +90,16 @@ namespace AlsaVia.Tests
                 cancellation.Cancel();
                 await Assert.ThrowsAsync<AutoFormFillerTimeoutException>(() => autoFormFiller.ExportJsonAsync(cancellation.Token));
             }
+
+            // A run that times out while the tool waits for the practice's data stops the tool:
+            // it imports nothing once the data is free.
+            var practiceLock = Path.Combine(folder, "practice.json.lock");
+            File.WriteAllText(practiceLock, "");
+            using (var cancellation = new CancellationTokenSource(TimeSpan.FromSeconds(2)))
+                await Assert.ThrowsAsync<AutoFormFillerTimeoutException>(() => autoFormFiller.ImportJsonAsync(PatientFile(@"{""patient_id"":""9""}"), cancellation.Token));
+            File.Delete(practiceLock);
+            Thread.Sleep(1000);
+            Assert.False(File.Exists(Path.Combine(folder, "practice.json")));
 
             var settings = settingsManager.GetSettings<ServerExtractAndImportSettings>();
             settings.ExtractorPath = Path.Combine(folder, "missing.exe");

@@ -3,6 +3,8 @@ using System.IO;
 using System.Threading.Tasks;
 using AlsaVia.Common.Account;
 using NLog;
+using NLog.Config;
+using NLog.Targets;
 using VelnoRa.Common.Account;
 using VelnoRa.Common.IO;
 using VelnoRa.Common.Licence;
@@ -14,12 +16,15 @@ namespace AlsaVia.Tests
     public sealed class FormsServerTests : IDisposable
     {
         private readonly StubServer server = new StubServer("stubs/forms-server/forms_server.py", "--data {data}");
+        private readonly MemoryTarget apiLog = new MemoryTarget { Layout = "${message}" };
         private readonly RegisterAPI api;
         private readonly string settingsFile = Path.Combine(Path.GetTempPath(), "alsavia-licence-" + Guid.NewGuid(), "settings.json");
 
         public FormsServerTests()
         {
-            api = new RegisterAPI("http://127.0.0.1:" + server.Port, LogManager.GetLogger("RegisterAPI"));
+            var logging = new LoggingConfiguration();
+            logging.AddRuleForAllLevels(apiLog);
+            api = new RegisterAPI("http://127.0.0.1:" + server.Port, new LogFactory(logging).GetLogger("RegisterAPI"));
         }
 
         public void Dispose()
@@ -47,6 +52,10 @@ namespace AlsaVia.Tests
             Assert.Contains("latex", received);
             Assert.Contains("Dr. Who", received);
             Assert.Contains("{\\\"medical_data\\\":[1]}", received);
+
+            // Requests and responses are logged encrypted: neither the token nor the account's data.
+            Assert.Contains(apiLog.Logs, line => line.StartsWith("<-- "));
+            Assert.DoesNotContain(apiLog.Logs, line => line.Contains(login.Token) || line.Contains("desk@practice.example"));
 
             await api.LogoutAsync(login.Token);
             var refused = await Assert.ThrowsAsync<RegisterAPIException>(() => api.GetAccountInfoAsync(login.Token));

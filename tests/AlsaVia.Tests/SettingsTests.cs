@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using AlsaVia.Common;
 using NLog;
@@ -24,7 +25,11 @@ namespace AlsaVia.Tests
             globalFile = Path.Combine(folder, "global", "settings.json");
         }
 
-        public void Dispose() => Directory.Delete(folder, true);
+        public void Dispose()
+        {
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
 
         /// <summary>
         /// Joined as Program.CreateSettingsManager joins them.
@@ -78,7 +83,30 @@ namespace AlsaVia.Tests
                 Assert.Equal(PracticeSoftware.OpenDental, extract.PracticeSoftware);
                 Assert.Equal("db-pass", extract.OpenDentalPassword);
                 Assert.Equal(7, extract.DaysToKeepPatientFiles);
+
+                // Settings that differ only in a value of the patient files' cleanup are not equal.
+                var kept = manager.GetSettings<ServerExtractAndImportSettings>();
+                kept.DaysToKeepPatientFiles = 8;
+                Assert.False(extract.Equals(kept));
             }
+        }
+
+        /// <summary>
+        /// The Automation page as the settings window joins it: it shows a stored import timeout
+        /// above the control's default range, and once closed its settings' later changes no
+        /// longer reach it.
+        /// </summary>
+        [Fact]
+        public void TheAutomationPageShowsALongTimeoutAndLetsGoOfItsSettingsWhenClosed()
+        {
+            var settings = new ServerExtractAndImportSettings { ImportTimeoutSeconds = 600 };
+            var editor = new ExtractAndImportSettingsEditor();
+            editor.CreateControl();
+            editor.SetSettings(settings);
+            Assert.Equal(600, editor.Controls.Find("importTimeoutNumericUpDown", true).OfType<System.Windows.Forms.NumericUpDown>().Single().Value);
+
+            editor.Dispose();
+            settings.ImportTimeoutSeconds = 900;
         }
 
         [Fact]

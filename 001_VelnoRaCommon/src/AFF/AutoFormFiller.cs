@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -100,8 +101,8 @@ namespace VelnoRa.Common.AFF
             long runNumber = Interlocked.Increment(ref runCounter);
             try
             {
-                // start process
-                Process process = RunProcess(args);
+                // start process; disposed when the run ends
+                using Process process = RunProcess(args);
                 log.Debug("Started successfully #{0}: {1} {2}", runNumber, process.StartInfo.FileName,
                     process.StartInfo.Arguments);
                 // Error and output are gathered line by line from asynchronous reads. This keeps
@@ -117,12 +118,16 @@ namespace VelnoRa.Common.AFF
                 // Whichever finishes first, exit or cancellation, completes this. The TrySet calls
                 // make the later path a no-op instead of throwing.
                 var tcs = new TaskCompletionSource<string>();
+                var exitHandled = 0;
                 EventHandler exitedHandler = null;
                 exitedHandler = (sender, e) =>
                 {
-                    // Unhooks itself, lets both reads reach the end of the streams (Exited can
-                    // come first), then stops them before taking the text, so the captured output
-                    // is complete and stays fixed for this run.
+                    // Runs once, from Exited or from the check below. Unhooks itself, lets both
+                    // reads reach the end of the streams (Exited can come first), then stops them
+                    // before taking the text, so the captured output is complete and stays fixed
+                    // for this run.
+                    if (Interlocked.Exchange(ref exitHandled, 1) == 1)
+                        return;
                     process.Exited -= exitedHandler;
                     process.WaitForExit();
                     process.CancelOutputRead();
@@ -145,11 +150,23 @@ namespace VelnoRa.Common.AFF
                     }
                 };
                 process.Exited += exitedHandler;
-                // Cancellation is reported as a timeout. Disposing the registration after the
-                // await stops a late cancel from firing once the run has finished.
+                // A tool that exited before the handler was attached raises no Exited for it.
+                if (process.HasExited)
+                    exitedHandler(process, EventArgs.Empty);
+                // Cancellation is reported as a timeout and stops the tool. Disposing the
+                // registration after the await stops a late cancel from firing once the run has
+                // finished.
                 using (cancellationToken.Register(() =>
                 {
                     process.Exited -= exitedHandler;
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception exception) when (exception is InvalidOperationException || exception is Win32Exception)
+                    {
+                        // The tool has exited meanwhile.
+                    }
                     process.CancelOutputRead();
                     process.OutputDataReceived -= outputHandler;
                     var output = outputBuilder.ToString();

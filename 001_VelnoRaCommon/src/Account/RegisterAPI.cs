@@ -436,9 +436,9 @@ namespace VelnoRa.Common.Account
                 var response = await restClient.ExecuteAsync<TResponse>(request, cancellationToken)
                     .ConfigureAwait(false);
 
-                // The response content is logged in plain text. Only the request parameters are
-                // encrypted.
-                log.Debug("<-- {0} ({1}) {2}: {3}", guid, stopwatch.Elapsed, response.StatusCode, response.Content);
+                // The response content is encrypted like the request parameters, since it carries
+                // the auth token and patient data.
+                log.Debug("<-- {0} ({1}) {2}: {3}", guid, stopwatch.Elapsed, response.StatusCode, StringEncryptor.Encrypt(response.Content));
 
                 if (response.Data == null)
                 {

@@ -388,6 +388,11 @@ namespace VelnoRa.Common.ExtractAndImport
             // importTimeoutNumericUpDown
             // 
             this.importTimeoutNumericUpDown.Location = new System.Drawing.Point(96, 228);
+            this.importTimeoutNumericUpDown.Maximum = new decimal(new int[] {
+            2147483647,
+            0,
+            0,
+            0});
             this.importTimeoutNumericUpDown.Name = "importTimeoutNumericUpDown";
             this.importTimeoutNumericUpDown.Size = new System.Drawing.Size(50, 20);
             this.importTimeoutNumericUpDown.TabIndex = 10;

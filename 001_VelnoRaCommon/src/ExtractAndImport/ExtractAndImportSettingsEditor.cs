@@ -57,8 +57,8 @@ namespace VelnoRa.Common.ExtractAndImport
             this.shouldEncryptPatientFilesOnSendCheckBox.Checked = this.Settings.ShouldEncryptPatientFilesOnSend;
             this.shouldDeletePatientFilesOnCompletionCheckBox.Checked = this.Settings.ShouldDeletePatientFilesOnCompletion;
             this.lockMouseCheckBox.Checked = this.Settings.LockMouseDuringImport;
-            // The designer leaves Minimum and Maximum at their defaults of 0 and 100. A stored
-            // timeout outside that range throws ArgumentOutOfRangeException here.
+            // The designer sets the range to 0 through int.MaxValue, so any stored timeout that is
+            // not negative fits.
             this.importTimeoutNumericUpDown.Value = this.Settings.ImportTimeoutSeconds;
             // The combo box holds the enum names in GetNames order, so this index cast only
             // matches if PracticeSoftware values run 0, 1, 2 and so on without gaps. Setting the

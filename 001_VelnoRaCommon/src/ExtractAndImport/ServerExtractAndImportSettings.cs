@@ -1205,8 +1205,11 @@ namespace VelnoRa.Common.ExtractAndImport
             // treats two nulls as equal. Enums and booleans are compared by value.
             return
                 string.Equals(this.extractorPath, other.extractorPath) &&
+                string.Equals(this.preImportSaveFolder, other.preImportSaveFolder) &&
                 this.shouldEncryptPatientFilesOnSend == other.shouldEncryptPatientFilesOnSend &&
                 this.shouldDeletePatientFilesOnCompletion == other.shouldDeletePatientFilesOnCompletion &&
+                this.shouldDeleteOldPatientFiles == other.shouldDeleteOldPatientFiles &&
+                this.daysToKeepPatientFiles == other.daysToKeepPatientFiles &&
                 this.practiceSoftware == other.practiceSoftware &&
                 this.lockMouseDuringImport == other.lockMouseDuringImport &&
                 this.importTimeoutSeconds == other.importTimeoutSeconds &&

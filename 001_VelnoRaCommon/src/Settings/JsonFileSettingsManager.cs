@@ -62,12 +62,14 @@ namespace VelnoRa.Common.Settings
         {
             JObject settingsJObject;
             // Each call deserializes a fresh object, so changing the returned instance does not
-            // alter stored settings until it is saved.
-            if (!this.allSettings.TryGetValue(GetSettingsName(settingsType), out settingsJObject))
-            {
-                settings = null;
-                return false;
-            }
+            // alter stored settings until it is saved. The dictionary is locked against the
+            // watcher's reload on another thread.
+            lock (this.allSettings)
+                if (!this.allSettings.TryGetValue(GetSettingsName(settingsType), out settingsJObject))
+                {
+                    settings = null;
+                    return false;
+                }
             settings = settingsJObject.ToObject(settingsType);
             return true;
         }
@@ -77,16 +79,18 @@ namespace VelnoRa.Common.Settings
             JObject settingsJObject;
             // A category that is missing yields a new instance built by the parameterless
             // constructor, and nothing is written to the file.
-            return !this.allSettings.TryGetValue(GetSettingsName(settingsType), out settingsJObject)
-                ? Activator.CreateInstance(settingsType)
-                : settingsJObject.ToObject(settingsType);
+            lock (this.allSettings)
+                return !this.allSettings.TryGetValue(GetSettingsName(settingsType), out settingsJObject)
+                    ? Activator.CreateInstance(settingsType)
+                    : settingsJObject.ToObject(settingsType);
         }
 
         public void RemoveSettings(Type settingsType)
         {
             // Nothing is written and no event is raised when the category was not stored.
-            if (!this.allSettings.Remove(GetSettingsName(settingsType)))
-                return;
+            lock (this.allSettings)
+                if (!this.allSettings.Remove(GetSettingsName(settingsType)))
+                    return;
             this.SaveAllSettings();
             this.OnSettingsChanged(new[] { settingsType });
         }
@@ -104,7 +108,8 @@ namespace VelnoRa.Common.Settings
                 changedTypes.Add(settingsType);
                 // Replaces the whole category, so properties left out by the serializer are
                 // dropped from the stored entry.
-                this.allSettings[GetSettingsName(settingsType)] = JObject.FromObject(settings, serializer);
+                lock (this.allSettings)
+                    this.allSettings[GetSettingsName(settingsType)] = JObject.FromObject(settings, serializer);
             }
             // Any save error is only logged, so the event is raised and the in-memory values stay
             // changed even if the file was not written.
@@ -125,10 +130,13 @@ namespace VelnoRa.Common.Settings
                 return false;
 
             // Clearing only after a successful parse keeps the previous values when the file is
-            // bad.
-            this.allSettings.Clear();
-            foreach (var kvp in newAllSettings)
-                this.allSettings[kvp.Key] = kvp.Value;
+            // bad. Readers on other threads wait for the refill.
+            lock (this.allSettings)
+            {
+                this.allSettings.Clear();
+                foreach (var kvp in newAllSettings)
+                    this.allSettings[kvp.Key] = kvp.Value;
+            }
             return true;
         }
 
@@ -168,7 +176,9 @@ namespace VelnoRa.Common.Settings
                 this.fileSystemWatcher.EnableRaisingEvents = false;
                 try
                 {
-                    var json = JsonConvert.SerializeObject(this.allSettings, GetSerializerSettings());
+                    string json;
+                    lock (this.allSettings)
+                        json = JsonConvert.SerializeObject(this.allSettings, GetSerializerSettings());
                     this.fileSystem.TryWriteAllText(tempFilePath, json);
                     this.fileSystem.TryCopyFile(tempFilePath, this.filePath, true);
                 }

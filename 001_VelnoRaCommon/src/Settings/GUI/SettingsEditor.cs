@@ -104,6 +104,11 @@ namespace VelnoRa.Common.Settings.GUI
             {
                 components.Dispose();
             }
+            // The settings may outlive this editor; their changes no longer refresh it.
+            if (disposing && Settings != null)
+            {
+                Settings.Changed -= OnSettingsChanged;
+            }
             base.Dispose(disposing);
         }
 
