@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using VelnoRa.Common;
 using VelnoRa.Common.IO;
+using VelnoRa.Common.Security;
 using Microsoft.Win32;
 using NLog;
 
@@ -143,37 +145,41 @@ namespace VelnoRa.Updater
             const string DisplayVersionKey = "DisplayVersion";
             const string UninstallKey32 = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             const string UninstallKey64 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
-            var unistallKey = Environment.Is64BitOperatingSystem ? UninstallKey64 : UninstallKey32;
-            var key = Registry.LocalMachine.OpenSubKey(unistallKey);
-            if (key == null)
+            // On a 64-bit OS, 32-bit products register under the WOW64 key and 64-bit ones under
+            // the native key.
+            var unistallKeys = Environment.Is64BitOperatingSystem ? new[] { UninstallKey64, UninstallKey32 } : new[] { UninstallKey32 };
+            foreach (var unistallKey in unistallKeys)
             {
-                log.Error("Could not open registry key \"{0}\"", unistallKey);
-                version = null;
-                return false;
-            }
-
-            foreach (var subKeyName in key.GetSubKeyNames())
-            {
-                var subKey = key.OpenSubKey(subKeyName);
-                if (subKey == null)
+                using var key = Registry.LocalMachine.OpenSubKey(unistallKey);
+                if (key == null)
                 {
-                    log.Warn("Could not open registry key \"{0}\"", subKeyName);
+                    log.Error("Could not open registry key \"{0}\"", unistallKey);
                     continue;
                 }
 
-                if (!(subKey.GetValue(DisplayNameKey) is string displayName) || !productName.Equals(displayName, StringComparison.OrdinalIgnoreCase))
+                foreach (var subKeyName in key.GetSubKeyNames())
                 {
-                    continue;
-                }
+                    using var subKey = key.OpenSubKey(subKeyName);
+                    if (subKey == null)
+                    {
+                        log.Warn("Could not open registry key \"{0}\"", subKeyName);
+                        continue;
+                    }
 
-                var versionString = subKey.GetValue(DisplayVersionKey).ToString();
-                if (Version.TryParse(versionString, out version))
-                {
-                    log.Info("Found \"{0}\" version \"{1}\" installed", productName, version);
-                    return true;
-                }
+                    if (!(subKey.GetValue(DisplayNameKey) is string displayName) || !productName.Equals(displayName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
 
-                log.Warn("Could not parse version \"{0}\"", versionString);
+                    var versionString = subKey.GetValue(DisplayVersionKey).ToString();
+                    if (Version.TryParse(versionString, out version))
+                    {
+                        log.Info("Found \"{0}\" version \"{1}\" installed", productName, version);
+                        return true;
+                    }
+
+                    log.Warn("Could not parse version \"{0}\"", versionString);
+                }
             }
 
             log.Debug("Could not find \"{0}\" installed", productName);
@@ -186,7 +192,7 @@ namespace VelnoRa.Updater
             try
             {
                 var versionUri = new Uri(uri, VersionFileName);
-                var response = await client.GetAsync(versionUri, cancellationToken).ConfigureAwait(false);
+                using var response = await client.GetAsync(versionUri, cancellationToken).ConfigureAwait(false);
                 var versionString = (await response.Content.ReadAsStringAsync().ConfigureAwait(false)).Trim();
                 if (Version.TryParse(versionString, out var version))
                 {
@@ -233,6 +239,14 @@ namespace VelnoRa.Updater
             if (!File.Exists(setupFilePath))
             {
                 log.Warn("Setup not found at \"{0}\"", setupFilePath);
+                return;
+            }
+
+            // The setup runs with the service's rights, so only one signed with the product's key,
+            // the key this service is signed with, is run.
+            if (!StrongNameSignature.Verify(setupFilePath, Assembly.GetExecutingAssembly().GetName().GetPublicKey()))
+            {
+                log.Error("Setup \"{0}\" is not signed with the product's key", setupFilePath);
                 return;
             }
 

@@ -63,6 +63,8 @@ namespace VelnoRa.Updater
 
         protected override void OnStop()
         {
+            // Read once: the update loop clears and disposes the field when it ends.
+            var cancellation = this.cancellation;
             if (cancellation == null)
             {
                 Log.Warn("Already stopped");
@@ -70,7 +72,14 @@ namespace VelnoRa.Updater
             }
 
             Log.Info("Stopping service");
-            cancellation?.Cancel();
+            try
+            {
+                cancellation.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                Log.Warn("Already stopped");
+            }
         }
 
         protected override void Dispose(bool disposing)

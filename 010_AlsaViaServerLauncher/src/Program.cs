@@ -31,12 +31,16 @@ namespace AlsaVia.Server.Launcher
 			if (name.CultureInfo != null && !name.CultureInfo.Equals(System.Globalization.CultureInfo.InvariantCulture))
 				resource = string.Format("{0}\\{1}", name.CultureInfo, resource);
 
-			if (!ResolvedAssemblies.TryGetValue(resource, out var assembly))
+			// Service calls run on several threads, which may resolve the same assembly at once.
+			lock (ResolvedAssemblies)
 			{
-				assembly = LoadAssembly(resource);
-				ResolvedAssemblies.Add(resource, assembly);
+				if (!ResolvedAssemblies.TryGetValue(resource, out var assembly))
+				{
+					assembly = LoadAssembly(resource);
+					ResolvedAssemblies.Add(resource, assembly);
+				}
+				return assembly;
 			}
-			return assembly;
 		}
 
 		private static Assembly LoadAssembly(string path)

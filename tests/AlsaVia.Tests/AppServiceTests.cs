@@ -63,6 +63,7 @@ namespace AlsaVia.Tests
             File.Copy(Path.Combine(bin, "DrariNex.exe"), Path.Combine(folder, "DrariNex.exe"));
             File.Copy(Path.Combine(bin, "DrariNex.exe.config"), Path.Combine(folder, "DrariNex.exe.config"));
             var logPath = Path.Combine(ApplicationInfo.UserDataDirectory, "logs", "DrariNex.log");
+            var unsigned = Signing.PublicSignedCopy(UpdaterTests.SetupPath, folder);
             var launcher = Process.Start(new ProcessStartInfo("mono", Path.Combine(folder, "DrariNex.exe")) { UseShellExecute = false });
             try
             {
@@ -73,6 +74,7 @@ namespace AlsaVia.Tests
                     consumer.Operations.Ping();
                     consumer.Operations.LaunchApp("/usr/lib/mono/4.5/mcs.exe");
                     consumer.Operations.LaunchApp(Path.Combine(bin, "VelnoRa.Updater.exe"));
+                    consumer.Operations.LaunchApp(unsigned);
                     consumer.Operations.Close();
                 }
                 Assert.True(launcher.WaitForExit(20000));
@@ -80,6 +82,7 @@ namespace AlsaVia.Tests
                 Assert.Contains("App has invalid public key", log);
                 Assert.DoesNotContain("Launched \"/usr/lib/mono/4.5/mcs.exe\"", log);
                 Assert.Contains("Launched \"" + Path.Combine(bin, "VelnoRa.Updater.exe") + "\"", log);
+                Assert.DoesNotContain("Launched \"" + unsigned + "\"", log);
             }
             finally
             {

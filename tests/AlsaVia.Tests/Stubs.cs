@@ -78,6 +78,27 @@ namespace AlsaVia.Tests
         }
     }
 
+    internal static class Signing
+    {
+        /// <summary>
+        /// A copy of a signed program in the folder that carries its public key but no signature,
+        /// as a public-signed build does.
+        /// </summary>
+        public static string PublicSignedCopy(string path, string folder)
+        {
+            var image = File.ReadAllBytes(path);
+            using (var reader = new System.Reflection.PortableExecutable.PEReader(new MemoryStream(image)))
+            {
+                var signature = reader.PEHeaders.CorHeader.StrongNameSignatureDirectory;
+                reader.PEHeaders.TryGetDirectoryOffset(signature, out var offset);
+                Array.Clear(image, offset, signature.Size);
+            }
+            var copy = Path.Combine(folder, Path.GetFileName(path));
+            File.WriteAllBytes(copy, image);
+            return copy;
+        }
+    }
+
     /// <summary>
     /// Posts to the thread that owns the control, whose messages the tests run with DoEvents, as
     /// the program's context does under Application.Run.

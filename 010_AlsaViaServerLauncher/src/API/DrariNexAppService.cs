@@ -1,5 +1,6 @@
 using System;
 using VelnoRa.Common.Diagnostics;
+using VelnoRa.Common.Security;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -69,10 +70,10 @@ namespace AlsaVia.Server.Launcher.API
 
 			var ownPublicKey = Assembly.GetExecutingAssembly().GetName().GetPublicKey();
 			var otherPublicKey = Assembly.ReflectionOnlyLoadFrom(appPath).GetName().GetPublicKey();
-			if (otherPublicKey.SequenceEqual(ownPublicKey))
+			if (otherPublicKey.SequenceEqual(ownPublicKey) && StrongNameSignature.Verify(appPath, ownPublicKey))
 				return true;
 
-			log.Error("App has invalid public key");
+			log.Error("App has invalid public key or signature");
 			return false;
 		}
 
