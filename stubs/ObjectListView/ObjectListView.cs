@@ -1,7 +1,7 @@
 // Stand-in for BrightIdeasSoftware's ObjectListView, which no package registry serves: a small
 // owner-drawn ListView with only the members AlsaVia.GUI uses. Rows come from model objects
 // through each column's AspectName or AspectGetter; a column may draw through a BarRenderer or as
-// a button that raises ButtonClick.
+// a button that raises ButtonClick; a click on a sortable column's header sorts the rows.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,6 +21,8 @@ namespace BrightIdeasSoftware
     public class ObjectListView : ListView, ISupportInitialize
     {
         private readonly List<object> objects = new List<object>();
+        private OLVColumn sortColumn;
+        private bool sortDescending;
 
         public ObjectListView()
         {
@@ -29,6 +31,7 @@ namespace BrightIdeasSoftware
             DrawItem += (sender, e) => e.DrawDefault = false;
             DrawSubItem += OnDrawSubItem;
             MouseClick += OnMouseClick;
+            ColumnClick += OnColumnClick;
         }
 
         public event EventHandler<CellClickEventArgs> ButtonClick = delegate { };
@@ -169,6 +172,19 @@ namespace BrightIdeasSoftware
             if (columnIndex < 0 || !(Columns[columnIndex] is OLVColumn column) || !column.IsButton || string.IsNullOrEmpty(hit.SubItem.Text))
                 return;
             ButtonClick(this, new CellClickEventArgs(hit.Item.Index, columnIndex, ((OLVListItem)hit.Item).RowObject));
+        }
+
+        /// <summary>
+        /// A click on a sortable column's header orders the rows by that column; the next click
+        /// on it reverses the order.
+        /// </summary>
+        private void OnColumnClick(object sender, ColumnClickEventArgs e)
+        {
+            if (!(Columns[e.Column] is OLVColumn column) || !column.Sortable)
+                return;
+            sortDescending = column == sortColumn && !sortDescending;
+            sortColumn = column;
+            SetObjects(sortDescending ? objects.OrderByDescending(column.GetValue).ToList() : objects.OrderBy(column.GetValue).ToList());
         }
 
         private void InvokeIfRequired(Action action)

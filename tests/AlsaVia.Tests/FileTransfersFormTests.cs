@@ -71,14 +71,20 @@ namespace AlsaVia.Tests
                 Assert.Equal("40", list.Items[1].SubItems[3].Text);
                 Assert.Equal("Cancel", list.Items[1].SubItems[4].Text);
 
-                var cancelCell = list.Items[1].SubItems[4].Bounds;
+                // Sorted by two clicks on the Started header, the latest transfer comes first.
+                var headerClick = new ColumnClickEventArgs(1);
+                typeof(ListView).GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { headerClick });
+                typeof(ListView).GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { headerClick });
+                Assert.Equal("Sending patient data to iPad 1", list.Items[0].SubItems[2].Text);
+
+                var cancelCell = list.Items[0].SubItems[4].Bounds;
                 var click = new MouseEventArgs(MouseButtons.Left, 1, cancelCell.X + cancelCell.Width / 2, cancelCell.Y + cancelCell.Height / 2, 0);
                 typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { click });
-                Pump(() => manager.Transfers[1].State == FileTransferState.Cancelled && list.Items[1].SubItems[4].Text == "");
+                Pump(() => manager.Transfers[1].State == FileTransferState.Cancelled && list.Items[0].SubItems[4].Text == "");
 
                 Assert.Equal(FileTransferState.Finished, manager.Transfers[0].State);
                 Assert.Equal(FileTransferState.Cancelled, manager.Transfers[1].State);
-                Assert.Equal("", list.Items[1].SubItems[4].Text);
+                Assert.Equal("", list.Items[0].SubItems[4].Text);
             }
         }
     }

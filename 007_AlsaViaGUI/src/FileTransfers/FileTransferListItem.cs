@@ -23,6 +23,8 @@ namespace AlsaVia.GUI.FileTransfers
             this.fileTransfer.StateChanged += OnFileTransferStateChanged;
         }
 
+        public IFileTransfer FileTransfer => fileTransfer;
+
         public FileTransferState State => fileTransfer.State;
 
         /// <summary>

@@ -44,7 +44,8 @@ namespace AlsaVia.GUI.FileTransfers
 
     private void OnFileTransfersListViewButtonClick(object sender, CellClickEventArgs e)
     {
-      fileTransferManager.Transfers[e.RowIndex].Cancel();
+      // The row's own transfer: once sorted, the rows no longer follow the manager's order.
+      ((FileTransferListItem)e.Model).FileTransfer.Cancel();
     }
 
     protected override void Dispose(bool disposing)
