@@ -1,9 +1,10 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace AlsaVia.RPC
 {
-    public interface IMulticastClient
+    public interface IMulticastClient : IDisposable
     {
         string LocalAddress { get; }
 

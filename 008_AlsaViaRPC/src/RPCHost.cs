@@ -35,6 +35,7 @@ namespace AlsaVia.RPC
         private readonly int connectionTimeout;
         private readonly CancellationTokenSource cts;
         private readonly ConcurrentDictionary<Guid, RPCSession> sessions;
+        private readonly List<IMulticastClient> multicastClients = new List<IMulticastClient>();
 
         private RPCSession incomingSelfSession;
         private RPCSession outgoingSelfSession;
@@ -81,6 +82,7 @@ namespace AlsaVia.RPC
             {
                 if (TryCreateMulticastClient(address, out var multicastClient))
                 {
+                    multicastClients.Add(multicastClient);
                     ReceiveMulticast(multicastClient).FireAndForget();
                     SendMulticast(multicastClient).FireAndForget();
                 }
@@ -134,7 +136,8 @@ namespace AlsaVia.RPC
 
             cts.Cancel();
             listener?.Dispose();
-            sessions.Values.ForEach(s => s.Dispose());
+            multicastClients.ForEach(c => c.Dispose());
+            sessions.Values.ForEach(s => s?.Dispose());
 
             incomingSelfSession?.Dispose();
             outgoingSelfSession?.Dispose();
@@ -413,6 +416,8 @@ namespace AlsaVia.RPC
                         Logger.Debug("Failed to open connection within timeout ({0} ms).", connectionTimeout);
                     }
 
+                    // A connection that completes after the timeout is not used.
+                    _ = tcs.Task.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
                     return null;
                 }
             }
@@ -700,6 +705,10 @@ namespace AlsaVia.RPC
                         attemptNumber);
 
                     await ConnectAsync(session.Address, session.Port).ConfigureAwait(false);
+                    // A connect or handshake that ran into the timeout ends without an error but
+                    // leaves the session disconnected.
+                    if (!session.IsConnected)
+                        throw new TimeoutException("The connection was not restored within the timeout.");
                     return;
                 }
                 catch (Exception ex)
@@ -826,13 +835,14 @@ namespace AlsaVia.RPC
         private static bool TryCreateMulticastClient(string localAddress, out IMulticastClient multicastClient)
         {
             multicastClient = null;
+            UdpClient udpClient = null;
 
             try
             {
                 var multicastAddress = IPAddress.Parse(MulticastAddress);
                 var localIPAddress = IPAddress.Parse(localAddress);
 
-                var udpClient = new UdpClient();
+                udpClient = new UdpClient();
 
                 udpClient.Client.SetSocketOption(
                     SocketOptionLevel.Socket,
@@ -852,11 +862,13 @@ namespace AlsaVia.RPC
             catch (SocketException ex)
             {
                 Logger.Warn("Could not create a multicast client for \"{0}\": {1}", localAddress, ex.Message);
+                udpClient?.Dispose();
                 return false;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "Unexpected error happened when trying to create a multicast client for \"{0}\".", localAddress);
+                udpClient?.Dispose();
                 return false;
             }
         }

@@ -33,5 +33,7 @@ namespace AlsaVia.RPC
             var result = await this.udpClient.ReceiveAsync().WithCancellation(cancellationToken).ConfigureAwait(false);
             return new MulticastReceiveResult(result.RemoteEndPoint.Address.ToString(), result.Buffer);
         }
+
+        public void Dispose() => this.udpClient.Dispose();
     }
 }

@@ -120,6 +120,32 @@ namespace AlsaVia.Tests
         }
 
         /// <summary>
+        /// The iPad stops answering and its end of the PC's connection is reset: the PC's first
+        /// reconnect is taken by the iPad's system but not answered within the timeout, so the PC
+        /// tries again, and the iPad answers once it goes on.
+        /// </summary>
+        [Fact]
+        public async Task AnOutgoingSessionIsRestoredAfterAReconnectThatTimesOut()
+        {
+            var established = new TaskCompletionSource<RPCSession>();
+            rpcHost.SessionEstablished += (s, e) => established.TrySetResult(e.Session);
+            await rpcHost.ConnectAsync(IPadAddress, await AnnouncedPortAsync(IPadAddress));
+            var session = await StubServer.Within(established.Task);
+            var disconnected = new TaskCompletionSource<bool>();
+            session.Disconnected += (s, e) => disconnected.TrySetResult(true);
+
+            iPad.Signal("STOP");
+            System.Diagnostics.Process.Start("ip", $"netns exec alsavia-ipad ss -K -t dst {PCAddress}").WaitForExit();
+            await StubServer.Within(disconnected.Task);
+            await Task.Delay(12000);
+            Assert.False(session.IsConnected);
+            iPad.Signal("CONT");
+
+            StubServer.WaitFor(() => session.IsConnected, 30);
+            Assert.True(session.IsConnected);
+        }
+
+        /// <summary>
         /// Calls from the PC's session to the iPad's "Client" object.
         /// </summary>
         [Fact]
