@@ -175,6 +175,10 @@ namespace AlsaVia.Server
             this.IsDisposed = true;
             this.serviceHost?.Dispose();
             this.appUI.TrayMenuOpening -= this.OnTrayMenuOpening;
+            this.appUI.TrayIconDoubleClick -= this.OnTrayIconDoubleClick;
+            this.settingsManager.SettingsChanged -= this.OnSettingsChanged;
+            this.SetRelayHost(null);
+            this.SetServerHost(null);
             this.fileSystemWatcher.Dispose();
             if (!this.fileSystem.TryDeleteAllFiles(this.printerOutputFolder, "*.pdf"))
                 Log.Warn("Failed to clean printer folder on dispose.");
@@ -495,12 +499,21 @@ namespace AlsaVia.Server
                 var fileDirectionImage = runningFileTransfer.TransferType == TransferType.Incoming ? Resources.download : Resources.upload;
                 var menuItem = new ToolStripMenuItem(GetMenuItemText(),
                     fileDirectionImage, (e, s) => this.appUI.ShowFileTransfers());
-                runningFileTransfer.ProgressChanged += (e, s) =>
+                EventHandler<int> onProgressChanged = null;
+                onProgressChanged = (e, s) =>
                 {
                     // Progress can be reported from any thread, so the text change is marshalled
-                    // to the UI thread.
-                    this.appUI.BeginInvokeIfRequired((MethodInvoker) (() => menuItem.Text = GetMenuItemText()));
+                    // to the UI thread. Once the menu is rebuilt, this item has left it and stops
+                    // following the transfer.
+                    this.appUI.BeginInvokeIfRequired((MethodInvoker) (() =>
+                    {
+                        if (menuItem.Owner == null)
+                            runningFileTransfer.ProgressChanged -= onProgressChanged;
+                        else
+                            menuItem.Text = GetMenuItemText();
+                    }));
                 };
+                runningFileTransfer.ProgressChanged += onProgressChanged;
                 this.appUI.AddTrayMenuItem(menuItem);
             }
 

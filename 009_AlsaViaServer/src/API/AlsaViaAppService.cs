@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using VelnoRa.Common;
 using VelnoRa.Common.AppService;
+using VelnoRa.Common.IO;
 using AlsaVia.Common.GUI;
 using AlsaVia.Server.Launcher.API;
 using NLog;
@@ -100,6 +101,10 @@ namespace AlsaVia.Server.API
             var tempLauncherConfigPath = Path.Combine(tempLauncherFolder, Path.GetFileName(launcherConfigPath));
 
             Directory.CreateDirectory(tempLauncherFolder);
+            // A launcher asked to close may still be running from the copy; it can be overwritten
+            // once that launcher has exited.
+            if (File.Exists(tempLauncherPath))
+                new FileSystem().WaitForFileUnlock(tempLauncherPath, 10).Wait();
             this.log.Info("Copy \"{0}\" to \"{1}\"", launcherPath, tempLauncherPath);
             File.Copy(launcherPath, tempLauncherPath, true);
 

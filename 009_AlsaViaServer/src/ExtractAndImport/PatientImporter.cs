@@ -144,7 +144,7 @@ namespace AlsaVia.Server.ExtractAndImport
                         // deleted.
                         var match = Regex.Match(file.Name, @"(?<time>\d\d\d\d-\d\d-\d\d__\d\d-\d\d-\d\d-(AM|PM))\.pat");
                         if (match.Success
-                            && DateTime.TryParseExact(match.Groups["time"].Value, DateTimeFormat, null, DateTimeStyles.None, out var fileDateCreated))
+                            && DateTime.TryParseExact(match.Groups["time"].Value, DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var fileDateCreated))
                         {
                             // Compared against local time, e.g. with 30 days kept, a file stamped
                             // 31 days ago is removed.
@@ -180,7 +180,8 @@ namespace AlsaVia.Server.ExtractAndImport
 
         private static string GetPatientFileName(string patientName)
         {
-            string name = patientName + "-" + DateTime.Now.ToString(DateTimeFormat) + ".pat";
+            // The invariant culture writes AM or PM, as the cleanup's pattern expects.
+            string name = patientName + "-" + DateTime.Now.ToString(DateTimeFormat, CultureInfo.InvariantCulture) + ".pat";
             // Invalid file name characters in the patient name become '_', e.g. "A/B" gives
             // "A_B-<timestamp>.pat".
             return Path.GetInvalidFileNameChars().Aggregate(name, (current, invalidFileNameChar) => current.Replace(invalidFileNameChar, '_'));

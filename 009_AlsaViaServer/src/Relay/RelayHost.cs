@@ -108,7 +108,16 @@ namespace AlsaVia.Server.Relay
             System.Threading.CancellationToken token)
         {
             var filePath = fileSystem.GetTempFileName();
-            await office.ReceiveFileAsync(request, filePath, progress, token).ConfigureAwait(false);
+            try
+            {
+                await office.ReceiveFileAsync(request, filePath, progress, token).ConfigureAwait(false);
+            }
+            catch
+            {
+                // A cancelled or failed transfer leaves no partial file behind.
+                fileSystem.TryDeleteFile(filePath);
+                throw;
+            }
 
             // If received zip archive, extract and forward the content.
             if (!string.Equals(Path.GetExtension(request.FileName), ".zip", StringComparison.OrdinalIgnoreCase))

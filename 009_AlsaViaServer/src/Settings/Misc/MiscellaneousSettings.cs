@@ -170,6 +170,8 @@ namespace AlsaVia.Server.Settings.Misc
             base.UpdateUIFromSettings();
             this.preImportSaveFolderTextBox.Text = this.Settings.PreImportSaveFolder;
             this.shouldDeleteOldPATFilesCheckBox.Checked = this.Settings.ShouldDeleteOldPatientFiles;
+            // Set here too: an unchanged check box raises no CheckedChanged.
+            this.keepPatFilesDaysNumericUpDown.Enabled = this.Settings.ShouldDeleteOldPatientFiles;
             // The control's Maximum is 365, so a stored value outside 0 to 365 makes this
             // assignment throw.
             this.keepPatFilesDaysNumericUpDown.Value = this.Settings.DaysToKeepPatientFiles;
