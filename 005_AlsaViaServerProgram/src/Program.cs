@@ -574,14 +574,13 @@ namespace AlsaVia.Server.Program
             if (messageChannel == null)
                 return;
 
-            // The close is cancelled after 3000 ms. On a timeout the channel is not disposed, and
-            // the field still refers to it.
+            // The close is cancelled after 3000 ms. Closed or not, the channel is disposed and the
+            // field cleared, so a later close or reconnect does not meet it again.
             using (CancellationTokenSource timeoutCancellationTokenSource = new CancellationTokenSource(3000))
             {
                 try
                 {
                     await messageChannel.CloseAsync(timeoutCancellationTokenSource.Token).ConfigureAwait(false);
-                    messageChannel.Dispose();
                 }
                 catch (OperationCanceledException ex)
                 {
@@ -594,6 +593,11 @@ namespace AlsaVia.Server.Program
                 catch (Exception ex)
                 {
                     Logger.Error(ex, "Unexpected error during message channel closing.");
+                }
+                finally
+                {
+                    messageChannel.Dispose();
+                    messageChannel = null;
                 }
             }
         }

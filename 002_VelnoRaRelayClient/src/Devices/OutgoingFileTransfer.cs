@@ -193,13 +193,19 @@ namespace VelnoRa.Relay.Client.Devices
                 int progress = fileStream.Length > 0 ? (int)(100 * offset / fileStream.Length) : 0;
                 uploadProgress.Report(progress);
 
-                fileStream.Position = offset;
-                int count = await fileStream.ReadAsync(buffer, 0, settings.ChunkSizeKilobytes * 1024, cancellationToken).ConfigureAwait(false);
+                // Replies to a request and to its timer retry can be handled at once; the stream
+                // position and the buffer serve one chunk at a time.
+                byte[] chunk;
+                lock (buffer)
+                {
+                    fileStream.Position = offset;
+                    int count = fileStream.Read(buffer, 0, settings.ChunkSizeKilobytes * 1024);
 
-                // The last chunk can be shorter than the buffer, so only the bytes actually read
-                // are sent.
-                byte[] chunk = new byte[count];
-                Array.Copy(buffer, chunk, count);
+                    // The last chunk can be shorter than the buffer, so only the bytes actually
+                    // read are sent.
+                    chunk = new byte[count];
+                    Array.Copy(buffer, chunk, count);
+                }
 
                 log.Debug("Sending next file chunk [offset: {0}]", offset);
                 await SendMessageAsync(new TransferDataMessage(request, offset, dataEncoding, Data.Encode(chunk, dataEncoding))).ConfigureAwait(false);
@@ -214,9 +220,10 @@ namespace VelnoRa.Relay.Client.Devices
             }
             catch (Exception ex)
             {
-                // A failed chunk is only logged; the timer armed by SendMessageAsync then retries
-                // through a new request.
+                // A failed chunk is only logged; the timer, armed again here in case the failure
+                // came before SendMessageAsync armed it, then retries through a new request.
                 log.Warn("Sending file chunk failed: " + ex.Message);
+                SetupTimer();
             }
         }
 
