@@ -134,9 +134,12 @@ namespace AlsaVia.Tests
         [Fact]
         public void TheFileIsReloadedWhenItChangesOnDisk()
         {
+            // The file is there before the program starts: under Mono the watcher can still report
+            // the manager's own save after it, and that reload races with a write right behind it.
+            Directory.CreateDirectory(Path.GetDirectoryName(globalFile));
+            File.WriteAllText(globalFile, @"{ ""NetworkSettings"": { ""UseLegacyConnections"": false, ""UseRelayConnections"": true } }");
             using (var manager = CreateManager())
             {
-                manager.SaveSettings(manager.GetSettings<NetworkSettings>());
                 var changed = new ManualResetEventSlim();
                 manager.SettingsChanged += (sender, e) => changed.Set();
 
