@@ -237,7 +237,7 @@ namespace VelnoRa.Relay.Client.Devices
 
         private void SetupTimer()
         {
-            if (!timer.Change((int)(1000 * settings.SendChunkTimeoutSeconds), Timeout.Infinite))
+            if (!timer.Change(1000 * settings.SendChunkTimeoutSeconds, Timeout.Infinite))
                 log.Warn("Failed to setup timer.");
         }
 
