@@ -147,13 +147,13 @@ namespace VelnoRa.Updater
             const string UninstallKey64 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
             // On a 64-bit OS, 32-bit products register under the WOW64 key and 64-bit ones under
             // the native key.
-            var unistallKeys = Environment.Is64BitOperatingSystem ? new[] { UninstallKey64, UninstallKey32 } : new[] { UninstallKey32 };
-            foreach (var unistallKey in unistallKeys)
+            var uninstallKeys = Environment.Is64BitOperatingSystem ? new[] { UninstallKey64, UninstallKey32 } : new[] { UninstallKey32 };
+            foreach (var uninstallKey in uninstallKeys)
             {
-                using var key = Registry.LocalMachine.OpenSubKey(unistallKey);
+                using var key = Registry.LocalMachine.OpenSubKey(uninstallKey);
                 if (key == null)
                 {
-                    log.Error("Could not open registry key \"{0}\"", unistallKey);
+                    log.Error("Could not open registry key \"{0}\"", uninstallKey);
                     continue;
                 }
 
