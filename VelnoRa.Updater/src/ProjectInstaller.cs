@@ -19,7 +19,7 @@ namespace VelnoRa.Updater
             this.InitializeComponent();
         }
 
-        private void OnServiceProcessInstallerCommitted(object sender, System.Configuration.Install.InstallEventArgs e)
+        private void OnServiceProcessInstallerCommitted(object sender, InstallEventArgs e)
         {
             Context?.LogMessage(WindowsServiceHelper.TrySetRecoveryOptions(serviceInstaller?.ServiceName, out var exitCode)
                 ? "Successfully set recovery options"
