@@ -61,10 +61,10 @@ namespace VelnoRa.Common.ExtractAndImport
             this.dentrixEnterpriseExitOnSSNMatchCheckBox = new System.Windows.Forms.CheckBox();
             this.dentrixEnterpriseEnableDBMedicalAlertsCheckBox = new System.Windows.Forms.CheckBox();
             this.dentrixEnterpriseServerAddressTextBox = new System.Windows.Forms.TextBox();
-            this.label5 = new System.Windows.Forms.Label();
+            this.dentrixEnterpriseServerAddressLabel = new System.Windows.Forms.Label();
             this.dentrixEnterpriseDatabaseDriverComboBox = new System.Windows.Forms.ComboBox();
-            this.label4 = new System.Windows.Forms.Label();
-            this.label3 = new System.Windows.Forms.Label();
+            this.dentrixEnterpriseDatabaseDriverLabel = new System.Windows.Forms.Label();
+            this.dentrixEnterpriseHostAddressLabel = new System.Windows.Forms.Label();
             this.dentrixEnterpriseHostAddressTextBox = new System.Windows.Forms.TextBox();
             this.dentrixEnterpriseNonDatabaseOptionsPanel = new System.Windows.Forms.Panel();
             this.dentrixEnterpriseEnablePatientPictureCheckBox = new System.Windows.Forms.CheckBox();
@@ -428,10 +428,10 @@ namespace VelnoRa.Common.ExtractAndImport
             this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseExitOnSSNMatchCheckBox);
             this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseEnableDBMedicalAlertsCheckBox);
             this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseServerAddressTextBox);
-            this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.label5);
+            this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseServerAddressLabel);
             this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseDatabaseDriverComboBox);
-            this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.label4);
-            this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.label3);
+            this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseDatabaseDriverLabel);
+            this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseHostAddressLabel);
             this.dentrixEnterpriseDatabaseOptionsPanel.Controls.Add(this.dentrixEnterpriseHostAddressTextBox);
             this.dentrixEnterpriseDatabaseOptionsPanel.Location = new System.Drawing.Point(0, 27);
             this.dentrixEnterpriseDatabaseOptionsPanel.Name = "dentrixEnterpriseDatabaseOptionsPanel";
@@ -471,14 +471,14 @@ namespace VelnoRa.Common.ExtractAndImport
             this.dentrixEnterpriseServerAddressTextBox.TabIndex = 0;
             this.dentrixEnterpriseServerAddressTextBox.TextChanged += new System.EventHandler(this.OnDentrixEnterpriseServerAddressTextBoxTextChanged);
             // 
-            // label5
+            // dentrixEnterpriseServerAddressLabel
             // 
-            this.label5.AutoSize = true;
-            this.label5.Location = new System.Drawing.Point(-3, 6);
-            this.label5.Name = "label5";
-            this.label5.Size = new System.Drawing.Size(87, 13);
-            this.label5.TabIndex = 4;
-            this.label5.Text = "Server Name/IP:";
+            this.dentrixEnterpriseServerAddressLabel.AutoSize = true;
+            this.dentrixEnterpriseServerAddressLabel.Location = new System.Drawing.Point(-3, 6);
+            this.dentrixEnterpriseServerAddressLabel.Name = "dentrixEnterpriseServerAddressLabel";
+            this.dentrixEnterpriseServerAddressLabel.Size = new System.Drawing.Size(87, 13);
+            this.dentrixEnterpriseServerAddressLabel.TabIndex = 4;
+            this.dentrixEnterpriseServerAddressLabel.Text = "Server Name/IP:";
             // 
             // dentrixEnterpriseDatabaseDriverComboBox
             // 
@@ -494,23 +494,23 @@ namespace VelnoRa.Common.ExtractAndImport
             this.dentrixEnterpriseDatabaseDriverComboBox.TabIndex = 2;
             this.dentrixEnterpriseDatabaseDriverComboBox.TextChanged += new System.EventHandler(this.OnDentrixEnterpriseDatabaseDriverComboBoxTextChanged);
             // 
-            // label4
+            // dentrixEnterpriseDatabaseDriverLabel
             // 
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(-3, 58);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(87, 13);
-            this.label4.TabIndex = 2;
-            this.label4.Text = "Database Driver:";
+            this.dentrixEnterpriseDatabaseDriverLabel.AutoSize = true;
+            this.dentrixEnterpriseDatabaseDriverLabel.Location = new System.Drawing.Point(-3, 58);
+            this.dentrixEnterpriseDatabaseDriverLabel.Name = "dentrixEnterpriseDatabaseDriverLabel";
+            this.dentrixEnterpriseDatabaseDriverLabel.Size = new System.Drawing.Size(87, 13);
+            this.dentrixEnterpriseDatabaseDriverLabel.TabIndex = 2;
+            this.dentrixEnterpriseDatabaseDriverLabel.Text = "Database Driver:";
             // 
-            // label3
+            // dentrixEnterpriseHostAddressLabel
             // 
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(-3, 32);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(73, 13);
-            this.label3.TabIndex = 1;
-            this.label3.Text = "Host Address:";
+            this.dentrixEnterpriseHostAddressLabel.AutoSize = true;
+            this.dentrixEnterpriseHostAddressLabel.Location = new System.Drawing.Point(-3, 32);
+            this.dentrixEnterpriseHostAddressLabel.Name = "dentrixEnterpriseHostAddressLabel";
+            this.dentrixEnterpriseHostAddressLabel.Size = new System.Drawing.Size(73, 13);
+            this.dentrixEnterpriseHostAddressLabel.TabIndex = 1;
+            this.dentrixEnterpriseHostAddressLabel.Text = "Host Address:";
             // 
             // dentrixEnterpriseHostAddressTextBox
             // 
@@ -860,13 +860,13 @@ namespace VelnoRa.Common.ExtractAndImport
         private System.Windows.Forms.Panel dentrixEnterpriseDatabaseOptionsPanel;
         private System.Windows.Forms.Panel dentrixEnterpriseNonDatabaseOptionsPanel;
         private System.Windows.Forms.ComboBox dentrixEnterpriseDatabaseDriverComboBox;
-        private System.Windows.Forms.Label label4;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label dentrixEnterpriseDatabaseDriverLabel;
+        private System.Windows.Forms.Label dentrixEnterpriseHostAddressLabel;
         private System.Windows.Forms.TextBox dentrixEnterpriseHostAddressTextBox;
         private System.Windows.Forms.CheckBox dentrixEnterpriseEnablePatientPictureCheckBox;
         private System.Windows.Forms.CheckBox dentrixEnterpriseEnableMedicalAlertsCheckBox;
         private System.Windows.Forms.TextBox dentrixEnterpriseServerAddressTextBox;
-        private System.Windows.Forms.Label label5;
+        private System.Windows.Forms.Label dentrixEnterpriseServerAddressLabel;
         private System.Windows.Forms.CheckBox dentrixEnterpriseEnableDBMedicalAlertsCheckBox;
         private System.Windows.Forms.Panel otherOptionsPanel;
         private System.Windows.Forms.ComboBox savedDocumentFileTypeComboBox;
