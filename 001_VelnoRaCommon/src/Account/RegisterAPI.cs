@@ -402,9 +402,7 @@ namespace VelnoRa.Common.Account
             // Any status other than the expected one is a failure, even another 2xx.
             if (response.StatusCode == expectedResponseCode)
             {
-                var responseData = response.Data;
-
-                return responseData;
+                return response.Data;
             }
 
             // The server's error fields win over the raw body. If both are missing, a fixed
@@ -482,9 +480,7 @@ namespace VelnoRa.Common.Account
                     .Append(StringEncryptor.Encrypt(JsonConvert.SerializeObject(parameter)));
             }
 
-            var message = messageBuilder.ToString();
-
-            return message;
+            return messageBuilder.ToString();
         }
 
         private static string GetAPIServerUrl()
@@ -511,13 +507,11 @@ namespace VelnoRa.Common.Account
         {
             // JsonNetSerializer replaces RestSharp's default serializer for both request bodies
             // and responses.
-            var restClient = new RestClient(baseUrl)
+            return new RestClient(baseUrl)
             {
                 Timeout = RestClientTimeoutMilliseconds,
                 ReadWriteTimeout = RestClientReadWriteTimeoutMilliseconds
             }.UseSerializer(() => new JsonNetSerializer());
-
-            return restClient;
         }
     }
 }
