@@ -206,7 +206,7 @@ namespace VelnoRa.Common.AFF
             ServerExtractAndImportSettings settings = settingsManager.GetSettings<ServerExtractAndImportSettings>();
             if (settings == null)
             {
-                throw new AutoFormFillerRunFailedException($"Could not find auto form filler path in settings.");
+                throw new AutoFormFillerRunFailedException("Could not find auto form filler path in settings.");
             }
 
             if (!fileSystem.FileExists(settings.ExtractorPath))

@@ -148,7 +148,7 @@ namespace VelnoRa.Common.ExtractAndImport
             // and Eaglesoft, dentrixOptionsPanel serves both Dentrix kinds, and the Open Dental
             // panels serve PracticeWeb too. Showing the current set last keeps a shared control
             // visible even after a loop step has hidden it.
-            foreach (var practiceSoftware in ((PracticeSoftware[])Enum.GetValues(typeof(PracticeSoftware))).Cast<PracticeSoftware>())
+            foreach (var practiceSoftware in (PracticeSoftware[])Enum.GetValues(typeof(PracticeSoftware)))
             {
                 if (practiceSoftware != this.Settings.PracticeSoftware)
                 {
