@@ -36,7 +36,7 @@ namespace VelnoRa.Common.Tasks
                         throw;
                     log.Warn(ex.Message + " Retrying...");
                     continue;
-                    }
+                }
                 break;
             }
         }
