@@ -319,7 +319,7 @@ namespace AlsaVia.Server
                 // The await above uses ConfigureAwait(false), so this handler may now run on a
                 // thread-pool thread. The dialog must be created on the UI thread, so the work is
                 // marshalled there.
-                this.appUI.BeginInvokeIfRequired((MethodInvoker) (() =>
+                this.appUI.BeginInvokeIfRequired(() =>
                 {
                     var dlg = new SelectDeviceDialog("Print", this.GetDevices)
                     {
@@ -345,7 +345,7 @@ namespace AlsaVia.Server
 
                     dlg.Show();
                     dlg.Activate();
-                }));
+                });
 
                 // This runs whether or not a device was picked. It runs ten minutes after the
                 // dialog was posted, not after it closed, so the printed file is removed once that
@@ -505,13 +505,13 @@ namespace AlsaVia.Server
                     // Progress can be reported from any thread, so the text change is marshalled
                     // to the UI thread. Once the menu is rebuilt, this item has left it and stops
                     // following the transfer.
-                    this.appUI.BeginInvokeIfRequired((MethodInvoker) (() =>
+                    this.appUI.BeginInvokeIfRequired(() =>
                     {
                         if (menuItem.Owner == null)
                             runningFileTransfer.ProgressChanged -= onProgressChanged;
                         else
                             menuItem.Text = GetMenuItemText();
-                    }));
+                    });
                 };
                 runningFileTransfer.ProgressChanged += onProgressChanged;
                 this.appUI.AddTrayMenuItem(menuItem);
@@ -640,7 +640,7 @@ namespace AlsaVia.Server
                     };
                     // Only the "doc_types" part of the account settings is sent. The list is built
                     // from the form filler's types and copies Id, Name and OfficeID.
-                    await this.registerAPI.UpdateAccountSettingsAsync(authToken, accountSettings, "doc_types").ConfigureAwait(false);
+                    await this.registerAPI.UpdateAccountSettingsAsync(authToken, accountSettings, AccountSettings.DocTypesField).ConfigureAwait(false);
 
                     Log.Debug("Document types successfully uploaded to web-portal");
                     this.appUI.Notify("Document types successfully uploaded to web-portal");
