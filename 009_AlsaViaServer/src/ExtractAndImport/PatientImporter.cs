@@ -44,13 +44,13 @@ namespace AlsaVia.Server.ExtractAndImport
 
             try
             {
-                var pmSettings = this.settingsManager.GetSettings<MiscellaneousSettings>();
-                if (pmSettings == null)
+                var settings = this.settingsManager.GetSettings<MiscellaneousSettings>();
+                if (settings == null)
                 {
                     throw new PatientImportException(GetErrorMessage("could not get settings for import"));
                 }
 
-                if (!this.TryGetPreImportSaveFolder(pmSettings, out var outputFolder))
+                if (!this.TryGetPreImportSaveFolder(settings, out var outputFolder))
                 {
                     throw new PatientImportException(GetErrorMessage("could not find a writable directory to save a temporary patient file to, please specify one in settings"));
                 }

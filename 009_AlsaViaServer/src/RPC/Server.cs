@@ -281,12 +281,12 @@ namespace AlsaVia.Server.RPC
                     .ConfigureAwait(false);
 
                 // Only the first remote object registered as "Client" is used.
-                var obj = result.FirstOrDefault(t => t.Item2 == "Client");
-                if (obj != null)
+                var clientObject = result.FirstOrDefault(t => t.Item2 == "Client");
+                if (clientObject != null)
                 {
                     // Initialize remote client.
-                    RemoteClient = new RemoteClientProxy(obj.Item1, Session,
-                        NLog.LogManager.GetLogger($"RemoteClient [{obj.Item1}]"));
+                    RemoteClient = new RemoteClientProxy(clientObject.Item1, Session,
+                        NLog.LogManager.GetLogger($"RemoteClient [{clientObject.Item1}]"));
 
                     await RetrieveClientParameters().ConfigureAwait(false);
                     // Set only after name and capabilities have been read, so those properties are

@@ -40,7 +40,7 @@ namespace AlsaVia.Server.RPC
                 case FileType.Patient:
                     // Json files are read whole into memory and sent as text; a missing file
                     // throws here, not in the returned task.
-                    return this.server.SendJson(global::System.IO.File.ReadAllText(filePath));
+                    return this.server.SendJson(System.IO.File.ReadAllText(filePath));
 
                 case FileType.Document:
                     return this.server.SendDocument(filePath);
