@@ -133,10 +133,10 @@ namespace AlsaVia.Server.Relay
                         throw new InvalidOperationException("Received zip archive must contain exactly one file.");
 
                     var entry = archive.Entries[0];
-                    var temp = fileSystem.GetTempFileName();
+                    var extractedFilePath = fileSystem.GetTempFileName();
                     // Overwrite is needed because the temp file name already exists as a file.
-                    entry.ExtractToFile(temp, true);
-                    return temp;
+                    entry.ExtractToFile(extractedFilePath, true);
+                    return extractedFilePath;
                 }
             }
             finally
