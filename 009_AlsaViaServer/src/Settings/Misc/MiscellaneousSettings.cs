@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using VelnoRa.Common;
 using VelnoRa.Common.IO;
@@ -70,7 +71,7 @@ namespace AlsaVia.Server.Settings.Misc
             }
         }
 
-        protected MiscellaneousSettings(global::System.Runtime.Serialization.SerializationInfo info, global::System.Runtime.Serialization.StreamingContext context)
+        protected MiscellaneousSettings(SerializationInfo info, StreamingContext context)
         {
             // This key is required; the two below fall back to their defaults when absent, so data
             // saved without them still loads.
@@ -79,7 +80,7 @@ namespace AlsaVia.Server.Settings.Misc
             this.daysToKeepPatientFiles = info.GetInt32OrDefault(nameof(this.DaysToKeepPatientFiles), DefaultDaysToKeepPatientFiles);
         }
 
-        public override void GetObjectData(global::System.Runtime.Serialization.SerializationInfo info, global::System.Runtime.Serialization.StreamingContext context)
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             info.AddValue(nameof(this.PreImportSaveFolder), this.PreImportSaveFolder);
             info.AddValue(nameof(this.ShouldDeleteOldPatientFiles), this.ShouldDeleteOldPatientFiles);
@@ -107,7 +108,7 @@ namespace AlsaVia.Server.Settings.Misc
             get { return SettingsName; }
         }
 
-        public override global::System.Type EditorType
+        public override Type EditorType
         {
             get { return typeof(MiscellaneousSettingsEditor); }
         }
@@ -194,7 +195,7 @@ namespace AlsaVia.Server.Settings.Misc
             if (this.Settings.TryGetPreImportSaveFolder(this.fileSystem, this.log, out var folder))
             {
                 this.log.Debug($@"Opening ""{folder}"" folder.");
-                global::System.Diagnostics.Process.Start("explorer.exe", folder);
+                System.Diagnostics.Process.Start("explorer.exe", folder);
             }
             else
                 MessageBox.Show(
@@ -234,7 +235,7 @@ namespace AlsaVia.Server.Settings.Misc
             var preImportSaveFolderLabel = new System.Windows.Forms.Label();
             var openSaveFolderButton = new System.Windows.Forms.Button();
             var selectSaveFolderButton = new System.Windows.Forms.Button();
-            var label2 = new System.Windows.Forms.Label();
+            var daysLabel = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.keepPatFilesDaysNumericUpDown)).BeginInit();
             this.SuspendLayout();
             // 
@@ -270,15 +271,15 @@ namespace AlsaVia.Server.Settings.Misc
             selectSaveFolderButton.UseVisualStyleBackColor = true;
             selectSaveFolderButton.Click += new System.EventHandler(this.OnSelectSaveFolderButtonClick);
             // 
-            // label2
+            // daysLabel
             // 
-            label2.AutoSize = true;
-            label2.Location = new System.Drawing.Point(187, 31);
-            label2.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
-            label2.Name = "label2";
-            label2.Size = new System.Drawing.Size(29, 13);
-            label2.TabIndex = 17;
-            label2.Text = "days";
+            daysLabel.AutoSize = true;
+            daysLabel.Location = new System.Drawing.Point(187, 31);
+            daysLabel.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
+            daysLabel.Name = "daysLabel";
+            daysLabel.Size = new System.Drawing.Size(29, 13);
+            daysLabel.TabIndex = 17;
+            daysLabel.Text = "days";
             // 
             // preImportSaveFolderTextBox
             // 
@@ -321,7 +322,7 @@ namespace AlsaVia.Server.Settings.Misc
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.keepPatFilesDaysNumericUpDown);
             this.Controls.Add(this.shouldDeleteOldPATFilesCheckBox);
-            this.Controls.Add(label2);
+            this.Controls.Add(daysLabel);
             this.Controls.Add(openSaveFolderButton);
             this.Controls.Add(this.preImportSaveFolderTextBox);
             this.Controls.Add(selectSaveFolderButton);
