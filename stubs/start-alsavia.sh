@@ -49,7 +49,7 @@ if [ ! -f "$settings" ]; then
   printf '{ "LicenceSettings": { "EMail": "%s", "Password": "%s" } }\n' "${ALSAVIA_EMAIL:-desk@practice.example}" "$password" > "$settings"
 fi
 
-out="$root/005_AlsaViaServerProgram/bin/Debug/net48"
+out="$root/AlsaVia.Server.Program/bin/Debug/net48"
 mkdir -p "$out/AutoFormFiller"
 cp "$root"/stubs/FormFiller/bin/Debug/net48/* "$out/AutoFormFiller/"
 export MONO_IOMAP=all AFF_DATA="$run/practice.json"

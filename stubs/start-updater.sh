@@ -28,7 +28,7 @@ fi
 if [ -z "${SERVER_DOWN:-}" ]; then
   python3 -m http.server 881 --bind 127.0.0.1 --directory "$run/www" > "$run/update-server.log" 2>&1 &
 fi
-updates="$root/005_AlsaViaServerProgram/bin/Debug/net48/Updates"
+updates="$root/AlsaVia.Server.Program/bin/Debug/net48/Updates"
 rm -f "$run/updater.lock"
 mono-service -l:"$run/updater.lock" -d:"$updates" "$updates/VelnoRa.Updater.exe"
 sleep "${WAIT:-45}"
