@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using AlsaVia.Common;
 using NLog;
@@ -143,7 +144,12 @@ namespace AlsaVia.Tests
                 var changed = new ManualResetEventSlim();
                 manager.SettingsChanged += (sender, e) => changed.Set();
 
-                File.WriteAllText(globalFile, File.ReadAllText(globalFile).Replace("\"UseLegacyConnections\": false", "\"UseLegacyConnections\": true"));
+                // Written in place at the same length (the space keeps it): File.WriteAllText empties
+                // the file first, and a reload that reads it then finds no settings and writes the
+                // manager's own values back over the edit.
+                var edited = Encoding.UTF8.GetBytes(File.ReadAllText(globalFile).Replace("\"UseLegacyConnections\": false", "\"UseLegacyConnections\": true "));
+                using (var stream = new FileStream(globalFile, FileMode.Open, FileAccess.Write))
+                    stream.Write(edited, 0, edited.Length);
 
                 Assert.True(changed.Wait(TimeSpan.FromSeconds(20)));
                 Assert.True(manager.GetSettings<NetworkSettings>().UseLegacyConnections);
